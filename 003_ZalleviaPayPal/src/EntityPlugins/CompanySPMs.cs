@@ -1,0 +1,8 @@
+using Zallevia.Applications.CompanyObject;
+
+namespace Zallevia.PayPal.EntityPlugins
+{
+    public class CompanySPMs : CompanySPMEntity
+    {
+    }
+}

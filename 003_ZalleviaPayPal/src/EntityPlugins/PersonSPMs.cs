@@ -1,0 +1,8 @@
+using Zallevia.Applications.Persons;
+
+namespace Zallevia.PayPal.EntityPlugins
+{
+    public class PersonSPMs : PersonSPMEntity
+    {
+    }
+}

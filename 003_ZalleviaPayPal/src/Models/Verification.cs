@@ -1,0 +1,7 @@
+namespace Zallevia.PayPal.Models
+{
+    public class Verification
+    {
+        public string method { get; set; }
+    }
+}

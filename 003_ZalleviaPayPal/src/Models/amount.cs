@@ -1,0 +1,9 @@
+namespace Zallevia.PayPal.Models
+{
+    public class Amount
+    {
+        public string currency_code { get; set; }
+        public string value { get; set; }
+    }
+
+}
