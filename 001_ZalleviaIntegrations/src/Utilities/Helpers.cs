@@ -217,11 +217,11 @@ namespace Zallevia.Integrations.Utilities
 
         private static DataTable GetIntegrationMappingsByEntityAndIntegrationRecord(ZalleviaApplication Application, DataAction DataAction, long EntityID, string RecordID)
         {
-            string programName = Application.GetEntityBaseDatabase("IntegrationSystem") + ".." + "spGetIntegrationMappingIDBySystemEntityAndIntegrationRecord";
+            string programName = Application.GetEntityBaseDatabase("IntegrationSystem") + ".." + "spGetIntegrationMappingsByEntityAndIntegrationRecord";
 
             IDataParameter[] parameters = new IDataParameter[2];
             parameters[0] = DataAction.GetDataParameter("EntityID", SqlDbType.BigInt, EntityID);
-            parameters[1] = DataAction.GetDataParameter("RecordID", SqlDbType.BigInt, RecordID);
+            parameters[1] = DataAction.GetDataParameter("RecordID", SqlDbType.NVarChar, RecordID);
 
             return DataAction.GetDataTableParametrized(programName, CommandType.StoredProcedure, parameters);
         }
