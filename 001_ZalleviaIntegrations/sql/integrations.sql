@@ -38,6 +38,7 @@ CREATE TABLE IntegrationLogTypeAttributes (
   Value TEXT NULL
 );
 
+-- A log is Sent unless its writer sets a status: a received payload has nothing left to send.
 CREATE TABLE IntegrationLog (
   ID BIGINT AUTO_INCREMENT PRIMARY KEY,
   IntegrationSystemID BIGINT NOT NULL,
@@ -45,7 +46,7 @@ CREATE TABLE IntegrationLog (
   LinkedEntityID BIGINT NULL,
   LinkedEntityRecordID BIGINT NULL,
   RecordMappingID BIGINT NULL,
-  Status VARCHAR(50) NULL,
+  Status VARCHAR(50) NULL DEFAULT 'Sent',
   Request LONGTEXT NULL,
   Response LONGTEXT NULL,
   DateGenerated DATETIME NULL,

@@ -3,6 +3,8 @@ using System.Data;
 using System.Linq;
 using Xunit;
 using Zallevia.Framework.Application;
+using Zallevia.Framework.BusinessLogic.GenericEntity;
+using Zallevia.Framework.BusinessLogic.ProcessPipeline;
 using Zallevia.Framework.DataServices;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -16,6 +18,17 @@ namespace Zallevia.Tests
         public static readonly DataAction Data = new DataAction(Credentials);
 
         public static ZalleviaApplication NewApplication() => new ZalleviaApplication(Credentials);
+
+        public static ZalleviaGenericEntityBase Entity(string entityName, long id) => NewApplication().GetEntityObject(entityName, id);
+
+        /// <summary>Fires a process component as the host does: properties, Config, Run.</summary>
+        public static string Run(IProcessComponent component, params (string Name, object Value)[] properties)
+        {
+            foreach (var property in properties)
+                component.Properties.AddProperty(property.Name, property.Value);
+            component.Config(NewApplication());
+            return component.Run();
+        }
 
         /// <summary>Inserts one row of name/value pairs and returns its ID.</summary>
         public static long Insert(string table, params (string Name, object Value)[] values)
