@@ -88,4 +88,14 @@ BEGIN
    WHERE cur.ID = LMSInteractionID
    ORDER BY prior.ID DESC LIMIT 1;
 END //
+
+-- The CrowdWisdom error list (attribute errorListSP): its error codes and their messages.
+CREATE PROCEDURE spGetCrowdWisdomErrors()
+BEGIN
+  SELECT 'error.authentication' AS Name, 'The username, password or system ID was not accepted.' AS Value
+  UNION ALL SELECT 'error.session', 'The session token is missing or has expired.'
+  UNION ALL SELECT 'error.product.invalid', 'The product record has no id.'
+  UNION ALL SELECT 'error.product.unknown', 'The product has not been published.'
+  UNION ALL SELECT 'error.subscription.unknown', 'The customer has no subscription to the product.';
+END //
 DELIMITER ;

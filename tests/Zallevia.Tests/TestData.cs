@@ -57,4 +57,12 @@ namespace Zallevia.Tests
             return id;
         }
     }
+
+    /// <summary>The outside-services stand-in, started in-process on a free port.</summary>
+    public class OutsideServicesFixture : System.IDisposable
+    {
+        public OutsideServices.OutsideServicesHost Host { get; } = new OutsideServices.OutsideServicesHost(IntegrationsTests.FreePort()).Start();
+
+        public void Dispose() => Host.Dispose();
+    }
 }
