@@ -36,3 +36,28 @@ INSERT INTO ClassRegistrations (ID, ClassID, StudentID, OrderDetailID, Status) V
 -- Its cancellation.
 INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, OriginalOrderID) VALUES (2, 2, 1, 1, 1);
 INSERT INTO OrderDetail (ID, OrderID, ProductID, Quantity, OriginalOrderDetailID) VALUES (2, 2, 1, -1, 1);
+
+-- FreeStone LMS (integration system 3), served by the outside-services stand-in on port 8085.
+INSERT INTO IntegrationSystem (ID, Name, IntegrationPassword) VALUES (3, 'FreeStone LMS', 'fs-secret');
+INSERT INTO IntegrationClassMapping (IntegrationSystemID, ClassName, ObjectName, AssemblyName)
+  VALUES (3, 'Zallevia.LMS.Library.FreeStoneLMS', 'FreeStoneLMS', 'Zallevia.LMS');
+INSERT INTO IntegrationSystemAttributes (IntegrationSystemID, Name, Value) VALUES
+  (3, 'integrationType', 'LMS'), (3, 'mappingEntitiesToProcess', 'Products'),
+  (3, 'URL', 'http://127.0.0.1:8085/freestone/'), (3, 'username', 'zallevia'),
+  (3, 'spForProduct', 'spFreeStoneProduct'), (3, 'spForCourse', 'spFreeStoneCourse'), (3, 'spForCustomer', 'spFreeStoneCustomer'),
+  (3, 'debugMode', 'true'), (3, 'createEducationUnit', 'true'), (3, 'mediumMappings', 'Online:2, Classroom:1'),
+  (3, 'classStatusMappings', 'Passed:Completed, Failed:Failed'), (3, 'meetingStatusMappings', 'Passed:3, Failed:4'),
+  (3, 'createEducationUnitStatus', 'Passed');
+INSERT INTO IntegrationLogTypes (IntegrationSystemID, Name) VALUES
+  (3, 'ProductCreate'), (3, 'ProductUpdate'), (3, 'Subscribe'), (3, 'Unsubscribe'), (3, 'Credit');
+-- A second course, sold through FreeStone, and an order for it.
+INSERT INTO Products (ID, Name, Description, ProductType, DateAvailable) VALUES
+  (2, 'Difference Engines 201', 'Engines, continued', 'Online', '2026-02-02');
+INSERT INTO ProductPrices (ProductID, Name, Price, IsDefault) VALUES (2, 'Standard', 150, TRUE);
+INSERT INTO IntegrationRecordMapping (ID, IntegrationSystemID, LinkedEntityID, ZalleviaRecordID)
+  SELECT 2, 3, ID, 2 FROM Entities WHERE Name = 'Products';
+INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID) VALUES (3, 1, 1, 1);
+INSERT INTO OrderDetail (ID, OrderID, ProductID, Price, Extended) VALUES (3, 3, 2, 150, 150);
+INSERT INTO ClassRegistrations (ID, ClassID, StudentID, OrderDetailID, Status) VALUES (2, NULL, 1, 3, 'Registered');
+INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, OriginalOrderID) VALUES (4, 2, 1, 1, 3);
+INSERT INTO OrderDetail (ID, OrderID, ProductID, Quantity, OriginalOrderDetailID) VALUES (4, 4, 2, -1, 3);

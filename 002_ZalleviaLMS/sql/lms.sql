@@ -98,4 +98,30 @@ BEGIN
   UNION ALL SELECT 'error.product.unknown', 'The product has not been published.'
   UNION ALL SELECT 'error.subscription.unknown', 'The customer has no subscription to the product.';
 END //
+
+-- FreeStone (attribute spForCourse): the seminar fields of a product.
+CREATE PROCEDURE spFreeStoneCourse(IN ID BIGINT, IN `Create` BOOLEAN)
+BEGIN
+  SELECT p.Name AS name, p.Description AS description, DATE_FORMAT(p.DateAvailable, '%Y-%m-%d') AS start_date,
+         DATE_FORMAT(p.AvailableUntil, '%Y-%m-%d') AS end_date
+    FROM Products p WHERE p.ID = ID;
+END //
+
+-- FreeStone (attribute spForProduct): the product fields; medium_id is mapped by mediumMappings.
+CREATE PROCEDURE spFreeStoneProduct(IN ID BIGINT)
+BEGIN
+  SELECT p.ID AS code, p.Name AS name, p.ProductType AS medium_id,
+         (SELECT pp.Price FROM ProductPrices pp WHERE pp.ProductID = p.ID AND pp.IsDefault ORDER BY pp.ID DESC LIMIT 1) AS price
+    FROM Products p WHERE p.ID = ID;
+END //
+
+-- FreeStone (attribute spForCustomer): the customer fields of a person; a new customer also gets its external_id.
+CREATE PROCEDURE spFreeStoneCustomer(IN ID BIGINT, IN `Create` BOOLEAN)
+BEGIN
+  IF `Create` THEN
+    SELECT p.ID AS external_id, p.FirstName AS first_name, p.LastName AS last_name, p.Email1 AS email FROM Persons p WHERE p.ID = ID;
+  ELSE
+    SELECT p.FirstName AS first_name, p.LastName AS last_name, p.Email1 AS email FROM Persons p WHERE p.ID = ID;
+  END IF;
+END //
 DELIMITER ;

@@ -6,6 +6,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Web;
 
 namespace OutsideServices
 {
@@ -29,6 +30,8 @@ namespace OutsideServices
         private readonly HttpListener m_oListener = new HttpListener();
 
         public CrowdWisdomService CrowdWisdom { get; } = new CrowdWisdomService();
+
+        public FreeStoneService FreeStone { get; } = new FreeStoneService();
 
         public string BaseUrl { get; }
 
@@ -59,6 +62,9 @@ namespace OutsideServices
                     string path = context.Request.Url.AbsolutePath.TrimEnd('/');
                     if (path.Equals("/crowdwisdom", StringComparison.OrdinalIgnoreCase))
                         reply = CrowdWisdom.Handle(body);
+                    else if (path.StartsWith("/freestone/", StringComparison.OrdinalIgnoreCase))
+                        reply = FreeStone.Handle(context.Request.HttpMethod, path.Substring("/freestone/".Length), context.Request.Headers["Authorization"], body,
+                            context.Request.ContentType?.StartsWith("application/x-www-form-urlencoded") == true ? HttpUtility.ParseQueryString(body) : context.Request.QueryString);
                     else
                         reply = new Reply(404, "{\"message\":\"Not found\"}");
                 }

@@ -32,36 +32,16 @@ namespace Zallevia.Tests
             return id;
         }
 
-        private static DataRow LastLog(long systemID) =>
-            TestData.Rows("SELECT * FROM vwIntegrationLog WHERE IntegrationSystemID = @p0 ORDER BY ID DESC LIMIT 1", systemID).Single();
-
-        /// <summary>Flips a queued log to Sent and processes it, as the host's pipeline does.</summary>
-        private static DataRow SendLastLog(long systemID)
-        {
-            long logID = Convert.ToInt64(LastLog(systemID)["ID"]);
-            TestData.Run(new FlipInteractionStatusPC(), ("GEObject", TestData.Entity("IntegrationLog", logID)));
-            Assert.Equal("SUCCESS", TestData.Run(new ProcessInteractionRecordPC(), ("GEObject", TestData.Entity("IntegrationLog", logID))));
-            return TestData.Row("vwIntegrationLog", logID);
-        }
-
-        private static long Product(string name)
-        {
-            long productID = TestData.Insert("Products", ("Name", name), ("Description", "About " + name), ("ProductType", "Online"), ("DateAvailable", new DateTime(2026, 1, 5)));
-            TestData.Insert("ProductPrices", ("ProductID", productID), ("Price", 90), ("IsDefault", false));
-            TestData.Insert("ProductPrices", ("ProductID", productID), ("Price", 120), ("IsDefault", true));
-            return productID;
-        }
-
         [Fact]
         public void ProductCreateAndUpdate_PublishTheProductAndMapIt()
         {
             long systemID = System();
-            long productID = Product("Engines");
+            long productID = TestData.Course("Engines");
             long mappingID = TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID),
                 ("LinkedEntityID", TestData.NewApplication().GetEntityID("Products")), ("ZalleviaRecordID", productID));
             TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
 
-            DataRow log = SendLastLog(systemID);
+            DataRow log = LmsLogs.SendLast(systemID);
 
             Assert.Equal("ProductCreate", log["LogType"]);
             Assert.Equal("Success", log["Status"]);
@@ -78,7 +58,7 @@ namespace Zallevia.Tests
 
             TestData.Data.ExecuteNonQueryParametrized("UPDATE Products SET Name = 'Engines II' WHERE ID = @p0", CommandType.Text, TestData.Data.GetDataParameter("@p0", productID));
             TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
-            log = SendLastLog(systemID);
+            log = LmsLogs.SendLast(systemID);
 
             Assert.Equal(("ProductUpdate", "Success"), (log["LogType"], log["Status"]));
             Assert.Equal("Engines II", host.CrowdWisdom.Products[productID.ToString()]["name"]);
@@ -87,7 +67,7 @@ namespace Zallevia.Tests
         private (long PersonID, long ProductID, long OrderID, long LineID) ShippedOrder(long systemID)
         {
             long personID = TestData.Insert("Persons", ("FirstName", "Ada"), ("Email1", "ada@example.org"));
-            long productID = Product("Course " + personID);
+            long productID = TestData.Course("Course " + personID);
             host.CrowdWisdom.Products[productID.ToString()] = new Dictionary<string, string> { { "id", productID.ToString() } };
             TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID), ("LinkedEntityID", TestData.NewApplication().GetEntityID("Products")),
                 ("ZalleviaRecordID", productID), ("IntegrationRecordID", productID.ToString()));
@@ -103,7 +83,7 @@ namespace Zallevia.Tests
             var order = ShippedOrder(systemID);
             TestData.Run(new AfterOrderShippedPC(), ("OrderID", order.OrderID.ToString()));
 
-            DataRow log = SendLastLog(systemID);
+            DataRow log = LmsLogs.SendLast(systemID);
 
             Assert.Equal(("Subscribe", "Success"), (log["LogType"], log["Status"]));
             Dictionary<string, string> subscription = host.CrowdWisdom.Subscriptions.Single(s => s["productId"] == order.ProductID.ToString());
@@ -113,22 +93,11 @@ namespace Zallevia.Tests
             long cancellationID = TestData.Insert("Orders", ("OrderTypeID", 2), ("ShipToID", order.PersonID), ("OriginalOrderID", order.OrderID));
             TestData.Insert("OrderDetail", ("OrderID", cancellationID), ("ProductID", order.ProductID), ("OriginalOrderDetailID", order.LineID));
             TestData.Run(new AfterOrderShippedPC(), ("OrderID", cancellationID.ToString()));
-            log = SendLastLog(systemID);
+            log = LmsLogs.SendLast(systemID);
 
             Assert.Equal(("Unsubscribe", "Success"), (log["LogType"], log["Status"]));
             Assert.DoesNotContain(host.CrowdWisdom.Subscriptions, s => s["productId"] == order.ProductID.ToString());
         }
-
-        private static DataRow Credit(long systemID, string payload)
-        {
-            TestData.Run(new CreateCreditRecordPC(), ("Payload", payload), ("LMSSystemID", systemID.ToString()));
-            long logID = Convert.ToInt64(LastLog(systemID)["ID"]);
-            Assert.Equal("SUCCESS", TestData.Run(new ProcessInteractionRecordPC(), ("GEObject", TestData.Entity("IntegrationLog", logID))));
-            return TestData.Row("vwIntegrationLog", logID);
-        }
-
-        private static DataRow Interaction(object logID) =>
-            TestData.Rows("SELECT * FROM LearningManagementSystemInteractions WHERE IntegrationLog = @p0", logID).Single();
 
         [Fact]
         public void CreditWithOrders_UpdatesTheRegistrationAndCreatesOneEducationUnit()
@@ -140,22 +109,22 @@ namespace Zallevia.Tests
             long meetingRegistrationID = TestData.Insert("OrderMeetingDetail", ("AttendeeID", meetingOrder.PersonID), ("OrderDetailID", meetingOrder.LineID), ("StatusID", 1));
             string payload = "{\"TransactionID\":" + order.LineID + ",\"CompletionStatus\":\"Passed\",\"Score\":88,\"CreditValue\":2,\"CompletionDate\":\"2026-03-01T00:00:00\"}";
 
-            DataRow log = Credit(systemID, payload);
+            DataRow log = LmsLogs.Credit(systemID, payload);
 
             Assert.Equal(("Credit", "Success"), (log["LogType"], log["Status"]));
             DataRow registration = TestData.Row("ClassRegistrations", classRegistrationID);
             Assert.Equal(("Completed", 88m, new DateTime(2026, 3, 1)), (registration["Status"], registration["Score"], registration["DateCompleted"]));
-            DataRow interaction = Interaction(log["ID"]);
+            DataRow interaction = LmsLogs.Interaction(log["ID"]);
             Assert.Equal((order.PersonID, order.ProductID, classRegistrationID), (interaction["PersonID"], interaction["ProductID"], interaction["ClassRegistration"]));
             DataRow unit = TestData.Row("EducationUnits", Convert.ToInt64(interaction["EducationUnit"]));
             Assert.Equal((order.PersonID, 2m, classRegistrationID, "CrowdWisdom LMS"), (unit["PersonID"], unit["EducationUnits"], unit["ClassRegistrationID"], unit["ExternalSource"]));
 
             // A repeated callback links the same unit instead of creating a second one.
-            DataRow repeated = Credit(systemID, payload.Replace("\"Score\":88", "\"Score\":91"));
-            Assert.Equal(interaction["EducationUnit"], Interaction(repeated["ID"])["EducationUnit"]);
+            DataRow repeated = LmsLogs.Credit(systemID, payload.Replace("\"Score\":88", "\"Score\":91"));
+            Assert.Equal(interaction["EducationUnit"], LmsLogs.Interaction(repeated["ID"])["EducationUnit"]);
             Assert.Single(TestData.Rows("SELECT ID FROM EducationUnits WHERE PersonID = @p0", order.PersonID));
 
-            Credit(systemID, payload.Replace(order.LineID.ToString(), meetingOrder.LineID.ToString()));
+            LmsLogs.Credit(systemID, payload.Replace(order.LineID.ToString(), meetingOrder.LineID.ToString()));
             DataRow meeting = TestData.Row("OrderMeetingDetail", meetingRegistrationID);
             Assert.Equal((3, 88m), (meeting["StatusID"], meeting["Score"]));
         }
@@ -165,13 +134,13 @@ namespace Zallevia.Tests
         {
             long systemID = System(useOrders: false);
             long personID = TestData.Insert("Persons", ("FirstName", "Grace"));
-            long productID = Product("Compilers");
+            long productID = TestData.Course("Compilers");
 
-            DataRow log = Credit(systemID, "{\"PersonID\":" + personID + ",\"ProductID\":" + productID + ",\"CompletionStatus\":\"Passed\",\"CreditValue\":3}");
+            DataRow log = LmsLogs.Credit(systemID, "{\"PersonID\":" + personID + ",\"ProductID\":" + productID + ",\"CompletionStatus\":\"Passed\",\"CreditValue\":3}");
 
             Assert.Equal("Success", log["Status"]);
             Assert.Equal(personID, log["LinkedEntityRecordID"]);
-            DataRow interaction = Interaction(log["ID"]);
+            DataRow interaction = LmsLogs.Interaction(log["ID"]);
             Assert.Equal((personID, productID), (interaction["PersonID"], interaction["ProductID"]));
             DataRow unit = TestData.Row("EducationUnits", Convert.ToInt64(interaction["EducationUnit"]));
             Assert.Equal((personID, 3m, "Passed"), (unit["PersonID"], unit["EducationUnits"], unit["ExternalSourceDescription"]));
@@ -181,12 +150,12 @@ namespace Zallevia.Tests
         public void AWrongPassword_EndsTheLogInErrorWithTheListedMessage()
         {
             long systemID = System(password: "wrong");
-            long productID = Product("Refused");
+            long productID = TestData.Course("Refused");
             long mappingID = TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID),
                 ("LinkedEntityID", TestData.NewApplication().GetEntityID("Products")), ("ZalleviaRecordID", productID));
             TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
 
-            DataRow log = SendLastLog(systemID);
+            DataRow log = LmsLogs.SendLast(systemID);
 
             Assert.Equal("Error", log["Status"]);
             Assert.Equal("error.authentication - The username, password or system ID was not accepted.", log["Response"]);

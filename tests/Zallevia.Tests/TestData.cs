@@ -45,6 +45,15 @@ namespace Zallevia.Tests
             return Data.GetDataTableParametrized(sql, CommandType.Text, values.Select((v, i) => Data.GetDataParameter("@p" + i, v)).ToArray()).Rows.Cast<DataRow>().ToList();
         }
 
+        /// <summary>An online course with a default price of 120.</summary>
+        public static long Course(string name)
+        {
+            long productID = Insert("Products", ("Name", name), ("Description", "About " + name), ("ProductType", "Online"), ("DateAvailable", new System.DateTime(2026, 1, 5)));
+            Insert("ProductPrices", ("ProductID", productID), ("Price", 90), ("IsDefault", false));
+            Insert("ProductPrices", ("ProductID", productID), ("Price", 120), ("IsDefault", true));
+            return productID;
+        }
+
         /// <summary>An integration system with its class, attributes and log types.</summary>
         public static long IntegrationSystem(string name, string className, string assemblyName, Dictionary<string, string> attributes, params string[] logTypes)
         {
@@ -56,6 +65,38 @@ namespace Zallevia.Tests
                 Insert("IntegrationLogTypes", ("IntegrationSystemID", id), ("Name", logType));
             return id;
         }
+    }
+
+    /// <summary>Runs the LMS logs of an integration system through the process components.</summary>
+    public static class LmsLogs
+    {
+        public static DataRow Last(long systemID) =>
+            TestData.Rows("SELECT * FROM vwIntegrationLog WHERE IntegrationSystemID = @p0 ORDER BY ID DESC LIMIT 1", systemID).Single();
+
+        /// <summary>Processes the system's last log with ProcessInteractionRecordPC and reads it back.</summary>
+        public static DataRow ProcessLast(long systemID)
+        {
+            long logID = System.Convert.ToInt64(Last(systemID)["ID"]);
+            Assert.Equal("SUCCESS", TestData.Run(new Zallevia.LMS.ProcessComponents.ProcessInteractionRecordPC(), ("GEObject", TestData.Entity("IntegrationLog", logID))));
+            return TestData.Row("vwIntegrationLog", logID);
+        }
+
+        /// <summary>Flips the system's last, queued log to Sent and processes it, as the host's pipeline does.</summary>
+        public static DataRow SendLast(long systemID)
+        {
+            TestData.Run(new Zallevia.LMS.ProcessComponents.FlipInteractionStatusPC(), ("GEObject", TestData.Entity("IntegrationLog", System.Convert.ToInt64(Last(systemID)["ID"]))));
+            return ProcessLast(systemID);
+        }
+
+        /// <summary>Stores a credit payload through CreateCreditRecordPC and processes it.</summary>
+        public static DataRow Credit(long systemID, string payload)
+        {
+            TestData.Run(new Zallevia.LMS.ProcessComponents.CreateCreditRecordPC(), ("Payload", payload), ("LMSSystemID", systemID.ToString()));
+            return ProcessLast(systemID);
+        }
+
+        public static DataRow Interaction(object logID) =>
+            TestData.Rows("SELECT * FROM LearningManagementSystemInteractions WHERE IntegrationLog = @p0", logID).Single();
     }
 
     /// <summary>The outside-services stand-in, started in-process on a free port.</summary>
