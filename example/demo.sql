@@ -61,3 +61,35 @@ INSERT INTO OrderDetail (ID, OrderID, ProductID, Price, Extended) VALUES (3, 3, 
 INSERT INTO ClassRegistrations (ID, ClassID, StudentID, OrderDetailID, Status) VALUES (2, NULL, 1, 3, 'Registered');
 INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, OriginalOrderID) VALUES (4, 2, 1, 1, 3);
 INSERT INTO OrderDetail (ID, OrderID, ProductID, Quantity, OriginalOrderDetailID) VALUES (4, 4, 2, -1, 3);
+
+-- PayPal: merchant account 1 authorizes only, 2 authorizes and captures; both point at the
+-- outside-services stand-in on port 8085.
+INSERT INTO MerchantAccounts (ID, Name, AuthType) VALUES (1, 'PayPal (authorize)', 'AuthOnly'), (2, 'PayPal (capture)', 'AuthCapture');
+INSERT INTO MerchantAccountAttributes (MerchantAccountID, Attribute, Value) VALUES
+  (1, 'USERNAME', 'zallevia-client'), (1, 'PASSWORD', 'pp-secret'), (1, 'GATEWAYLOCATION', 'http://127.0.0.1:8085/paypal'), (1, 'ISLOGGING', 'false'),
+  (2, 'USERNAME', 'zallevia-client'), (2, 'PASSWORD', 'pp-secret'), (2, 'GATEWAYLOCATION', 'http://127.0.0.1:8085/paypal'), (2, 'ISLOGGING', 'false');
+INSERT INTO PaymentTypes (ID, Name, TenderType, CreditCardTypeID, CurrencyTypeID, MerchantAccountID) VALUES
+  (1, 'Visa', 'VISA', 1, 1, 1), (2, 'MasterCard', 'VISA', 2, 1, 1), (3, 'Visa (capture)', 'VISA', 1, 1, 2), (4, 'Cash', 'Cash', NULL, 1, 1);
+INSERT INTO Addresses (ID, Line1, City, StateProvince, PostalCode, CountryCodeID) VALUES (1, '12 St James Square', 'Boston', 'MA', '02116', 1);
+UPDATE Persons SET HomeAddressID = 1, PreferredBillingAddress = 'Home Address', Phone = '555-0100', PhoneAreaCode = '617' WHERE ID = 1;
+-- Order 5 (for product 1) is paid by card payment 1 (authorize), order 6 by payment 2 (capture).
+INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, CurrencyTypeID, BillToAddrLine1, BillToCity, BillToState, BillToZipCode, BillToCountryCodeID)
+  VALUES (5, 1, 1, 1, 1, '12 St James Square', 'Boston', 'MA', '02116', 1), (6, 1, 1, 1, 1, NULL, NULL, NULL, NULL, NULL);
+INSERT INTO OrderDetail (ID, OrderID, ProductID, Price, Extended) VALUES (5, 5, 1, 120, 120), (6, 6, 1, 120, 120);
+INSERT INTO Payments (ID, PersonID, PaymentTypeID, CurrencyTypeID, PaymentAmount, PaymentDate, CCAccountNumber, CCExpireDate, CCSecurityNumber)
+  VALUES (1, 1, 1, 1, 120, NOW(), '4111111111111111', '2030-12-01', '123'), (2, 1, 3, 1, 120, NOW(), '4111111111111111', '2030-12-01', '123');
+INSERT INTO PaymentDetail (PaymentID, OrderID, OrderDetailID, Amount) VALUES (1, 5, 5, 120), (2, 6, 6, 120);
+-- Payment 3 saves a card for later (status 6); payment 4 charges it for order 7 through its vault
+-- token; payment 5 credits order 8, the return of order 6.
+INSERT INTO Payments (ID, PersonID, PaymentTypeID, CurrencyTypeID, PaymentStatusID, PaymentAmount, CCAccountNumber, CCExpireDate, CCSecurityNumber)
+  VALUES (3, 1, 2, 1, 6, 1, '5555555555554444', '2031-06-01', '321');
+INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, CurrencyTypeID) VALUES (7, 1, 1, 1, 1);
+INSERT INTO OrderDetail (ID, OrderID, ProductID, Price, Extended) VALUES (7, 7, 2, 50, 50);
+INSERT INTO Payments (ID, PersonID, PaymentTypeID, CurrencyTypeID, PaymentAmount, CCAccountNumber, CCExpireDate)
+  VALUES (4, 1, 3, 1, 0, '-Ref Transaction-', '2031-06-01');
+INSERT INTO PaymentDetail (PaymentID, OrderID, OrderDetailID, Amount) VALUES (4, 7, 7, 50);
+INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, CurrencyTypeID, OriginalOrderID) VALUES (8, 2, 1, 1, 1, 6);
+INSERT INTO OrderDetail (ID, OrderID, ProductID, Quantity, Price, Extended, OriginalOrderDetailID) VALUES (8, 8, 1, -1, 120, -120, 6);
+INSERT INTO Payments (ID, PersonID, PaymentTypeID, CurrencyTypeID, PaymentAmount, CCAccountNumber, CCExpireDate)
+  VALUES (5, 1, 1, 1, -120, '-Ref Transaction-', '2030-12-01');
+INSERT INTO PaymentDetail (PaymentID, OrderID, OrderDetailID, Amount) VALUES (5, 8, 8, -120);

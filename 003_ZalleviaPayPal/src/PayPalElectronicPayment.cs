@@ -12,11 +12,9 @@ using System.Net;
 using Zallevia.Integrations.Utilities;
 using Zallevia.PayPal.Library;
 using Zallevia.PayPal.Models;
-using Zallevia.PayPal.Models.EndpointResponse;
+using static Zallevia.PayPal.Models.EndpointResponse;
 using Newtonsoft.Json;
 using Zallevia.Applications.OrderEntry.Payments;
-using Zallevia.Applications.Orders;
-using Zallevia.Framework.DataServices.CoreDataServices.SchemaPublication.ZalleviaGenericEntityInterfaces;
 using RestSharp;
 using static System.Net.WebRequestMethods;
 
@@ -217,7 +215,7 @@ namespace Zallevia.PayPal
                         case TenderTypes.Amex:
 
                             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                                (Method.Post,
+                                (Method.POST,
                                 payPalConnection,
                                 captureAuthorizationURL.Replace("{authorizationId}", originalReferenceNumber),
                                 capRequest,
@@ -237,7 +235,7 @@ namespace Zallevia.PayPal
                                 if (error.name.Equals(expiredAuthorizationError))
                                 {
                                     responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                                    (Method.Post,
+                                    (Method.POST,
                                     payPalConnection,
                                     reauthorizeAuthenticationURL.Replace("{authorizationId}", originalReferenceNumber),
                                     null,
@@ -249,7 +247,7 @@ namespace Zallevia.PayPal
                                     {
                                         // Second attempt at capture
                                         responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                                                    (Method.Post,
+                                                    (Method.POST,
                                                     payPalConnection,
                                                     captureAuthorizationURL.Replace("{authorizationId}", originalReferenceNumber),
                                                     capRequest,
@@ -466,7 +464,7 @@ namespace Zallevia.PayPal
                                 LogObject("SPM Request", cpr);
                                 // Submit to endpoint
                                 responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                                    (Method.Post,
+                                    (Method.POST,
                                     payPalConnection,
                                     ordersURL,
                                     cpr,
@@ -608,7 +606,7 @@ namespace Zallevia.PayPal
                         {
                             // Refund captured payments
                             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                                (Method.Post,
+                                (Method.POST,
                                 payPalConnection,
                                 refundCaptureURL.Replace("{captureId}", refreNum),
                                 refund,
@@ -661,7 +659,7 @@ namespace Zallevia.PayPal
                         {
 
                             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                                (Method.Post,
+                                (Method.POST,
                                 payPalConnection,
                                 voidAuthorizationURL.Replace("{authorizationId}", refreNum),
                                 null,
@@ -811,7 +809,7 @@ namespace Zallevia.PayPal
                     {
                         LogObject("Payment Request", cpr);
                         responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-                        (Method.Post,
+                        (Method.POST,
                         payPalConnection,
                         ordersURL,
                         cpr,
@@ -1080,7 +1078,7 @@ namespace Zallevia.PayPal
                 SetTLS();
                 // Initialize oAuthResponse with valid credentials
                 oAuthResponse = Library.RestSharpWrapper.GetToken
-                    (Method.Post, // REST Method
+                    (Method.POST, // REST Method
                     payPalConnection, // REST client
                     authenticationURL, // https://developer.paypal.com/api/rest/authentication/
                     password, // client secret
@@ -1235,7 +1233,7 @@ namespace Zallevia.PayPal
             LogObject("Client Token Request", tokenPayload);
 
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Post, // REST Method
+            (Method.POST, // REST Method
             payPalConnection,
             clientTokenURL,
             tokenPayload,
@@ -1269,7 +1267,7 @@ namespace Zallevia.PayPal
             createPaymentResponse retVal = null;
             LogObject("Create Order Request", createOrderRequest);
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Post, // REST Method
+            (Method.POST, // REST Method
             payPalConnection,
             ordersURL,
             createOrderRequest,
@@ -1297,7 +1295,7 @@ namespace Zallevia.PayPal
             createPaymentResponse retVal = null;
             LogObject("Confirm Payment Source Request", confirmPaymentSourceRequest);
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Post, // REST Method
+            (Method.POST, // REST Method
             payPalConnection,
             confirmPaymentSourceURL.Replace("{id}", id),
             confirmPaymentSourceRequest,
@@ -1325,7 +1323,7 @@ namespace Zallevia.PayPal
             createPaymentResponse retVal = null;
 
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Post, // REST Method
+            (Method.POST, // REST Method
             payPalConnection,
             captureOrderURL.Replace("{id}", id),
             null,
@@ -1354,7 +1352,7 @@ namespace Zallevia.PayPal
             LogObject("Patch Order Request", request);
 
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Patch, // REST Method
+            (Method.PATCH, // REST Method
             payPalConnection,
             patchOrdersURL.Replace("{orderId}", orderId),
             request,
@@ -1384,7 +1382,7 @@ namespace Zallevia.PayPal
             Payment_Tokens retVal = null;
 
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Post, // REST Method
+            (Method.POST, // REST Method
             payPalConnection,
             getTokensURL,
             createTokenRequest,
@@ -1413,7 +1411,7 @@ namespace Zallevia.PayPal
             createPaymentResponse retVal = null;
 
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Post, // REST Method
+            (Method.POST, // REST Method
             payPalConnection,
             authorizeOrderURL.Replace("{id}", id),
             null,
@@ -1444,7 +1442,7 @@ namespace Zallevia.PayPal
             Dictionary<string, string> queryParams = new Dictionary<string, string> { { "customer_id", customerId } };
 
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Get, // REST Method
+            (Method.GET, // REST Method
             payPalConnection,
             getTokensURL,
             null,
@@ -1472,7 +1470,7 @@ namespace Zallevia.PayPal
         public bool DeleteToken(string tokenId, string customerId)
         {
             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
-            (Method.Delete, // REST Method
+            (Method.DELETE, // REST Method
             payPalConnection,
             deleteTokenURL.Replace("{tokenId}", tokenId),
             null,

@@ -2,12 +2,16 @@
 // host would, on the stand-ins in stubs/.
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Zallevia.Applications.OrderEntry.Payments;
 using Zallevia.Framework.Application;
 using Zallevia.Framework.BusinessLogic.ProcessPipeline;
 using Zallevia.Framework.DataServices;
 using Zallevia.Integrations;
 using Zallevia.Integrations.Interface;
 using Zallevia.Integrations.Utilities;
+using Zallevia.PayPal;
 
 namespace ZalleviaHost
 {
@@ -33,9 +37,14 @@ namespace ZalleviaHost
                     return 0;
                 case "component":
                     return RunComponent(app, args);
+                case "authorize":
+                    return Authorize(app, data, long.Parse(args[1]));
+                case "capture":
+                    return Capture(app, data, args[1]);
                 default:
                     Console.WriteLine("usage: ZalleviaHost integration <IntegrationSystemID>");
                     Console.WriteLine("       ZalleviaHost component <ClassName> [Name=Value ...]   (GEObject=<Entity>:<ID> loads that record)");
+                    Console.WriteLine("       ZalleviaHost authorize <PaymentID> | capture <ProcessorRefNumber>");
                     return 2;
             }
         }
@@ -65,6 +74,87 @@ namespace ZalleviaHost
             string result = component.Run();
             Console.WriteLine(className + ": " + result);
             return result == "SUCCESS" ? 0 : 1;
+        }
+
+        /// <summary>
+        /// The payment screen's part: the gateway of the payment type's merchant account
+        /// authorizes the payment (or captures, credits, saves the card), and an approved answer
+        /// is recorded on the payment and as a payment authorization.
+        /// </summary>
+        private static int Authorize(ZalleviaApplication app, DataAction data, long paymentID)
+        {
+            PaymentsEntity payment = (PaymentsEntity)app.GetEntityObject("Payments", paymentID);
+            DataRow type = data.GetDataTableParametrized("SELECT pt.TenderType, pt.MerchantAccountID, m.AuthType FROM PaymentTypes pt JOIN MerchantAccounts m ON m.ID = pt.MerchantAccountID WHERE pt.ID = @ID",
+                CommandType.Text, data.GetDataParameter("@ID", payment.PaymentTypeID)).Rows[0];
+            PayPalElectronicPayment gateway = Gateway(app, Convert.ToInt32(type["MerchantAccountID"]));
+            ElectronicPaymentAuthorizationParams parameters = new ElectronicPaymentAuthorizationParams
+            {
+                Payment = payment,
+                TenderType = (TenderTypes)Enum.Parse(typeof(TenderTypes), (string)type["TenderType"]),
+                AuthorizationType = (AuthorizationTypes)Enum.Parse(typeof(AuthorizationTypes), (string)type["AuthType"]),
+                // The amount applied to orders, or the payment's own amount when it has no lines.
+                AmountToAuthorize = (double)(payment.PaymentLines.Count > 0 ? payment.PaymentLines.Sum(l => Convert.ToDecimal(l.GetValue("Amount"))) : payment.PaymentAmount),
+                UseCVV2 = true,
+                UseReferenceTransactions = true
+            };
+            ElectronicPaymentResults result = gateway.GetAuthorization(parameters);
+            Print(result, gateway.Message, gateway.ReferenceNumber, gateway.AuthCode);
+            if (result != ElectronicPaymentResults.Approved)
+                return 1;
+            payment.CCAuthCode = gateway.AuthCode;
+            payment.Save(false);
+            string authorizationType = parameters.IsCredit ? "Credit" : parameters.AuthorizationType == AuthorizationTypes.AuthCapture ? "Capture" : "Authorization";
+            RecordAuthorization(app, payment.RecordID, authorizationType, string.IsNullOrEmpty(gateway.ZalleviaReferenceNumber) ? gateway.ReferenceNumber : gateway.ZalleviaReferenceNumber, gateway.AuthCode, (decimal)parameters.AmountToAuthorize);
+            return 0;
+        }
+
+        /// <summary>The payment screen's capture of an authorization, recorded as a capture of its payment.</summary>
+        private static int Capture(ZalleviaApplication app, DataAction data, string processorRefNumber)
+        {
+            DataRow authorization = data.GetDataTableParametrized("SELECT pa.PaymentID, pa.Amount, pt.TenderType, pt.MerchantAccountID FROM PaymentAuthorizations pa JOIN Payments p ON p.ID = pa.PaymentID " +
+                "JOIN PaymentTypes pt ON pt.ID = p.PaymentTypeID WHERE pa.ProcessorRefNumber = @Ref ORDER BY pa.ID DESC LIMIT 1", CommandType.Text, data.GetDataParameter("@Ref", processorRefNumber)).Rows[0];
+            PayPalElectronicPayment gateway = Gateway(app, Convert.ToInt32(authorization["MerchantAccountID"]));
+            string authCode = string.Empty, resultRefNum = string.Empty;
+            ElectronicPaymentResults result = gateway.CapturePayment(new ElectronicPaymentCaptureParams
+            {
+                OriginalReferenceNumber = processorRefNumber,
+                NewCaptureAmount = Convert.ToDouble(authorization["Amount"]),
+                TenderType = (TenderTypes)Enum.Parse(typeof(TenderTypes), (string)authorization["TenderType"])
+            }, ref authCode, ref resultRefNum);
+            Print(result, gateway.Message, resultRefNum, authCode);
+            if (result != ElectronicPaymentResults.Approved)
+                return 1;
+            RecordAuthorization(app, Convert.ToInt64(authorization["PaymentID"]), "Capture", resultRefNum, authCode, Convert.ToDecimal(authorization["Amount"]));
+            return 0;
+        }
+
+        private static PayPalElectronicPayment Gateway(ZalleviaApplication app, int merchantAccountID)
+        {
+            PayPalElectronicPayment gateway = new PayPalElectronicPayment();
+            gateway.Config(app);
+            gateway.getAndSetMerchantAttributes(merchantAccountID);
+            return gateway;
+        }
+
+        private static void RecordAuthorization(ZalleviaApplication app, long paymentID, string authorizationType, string referenceNumber, string authCode, decimal amount)
+        {
+            var record = app.GetEntityObject("PaymentAuthorizations", -1);
+            record.SetValue("PaymentID", paymentID);
+            record.SetValue("Sequence", new DataAction(app.UserCredentials).ExecuteScalarParametrized("SELECT COALESCE(MAX(Sequence), 0) + 1 FROM PaymentAuthorizations", CommandType.Text));
+            record.SetValue("AuthorizationType", authorizationType);
+            record.SetValue("ProcessorRefNumber", referenceNumber);
+            record.SetValue("ReferenceNumber", referenceNumber);
+            record.SetValue("AuthCode", authCode);
+            record.SetValue("Amount", amount);
+            record.Save(false);
+        }
+
+        private static void Print(ElectronicPaymentResults result, string message, string referenceNumber, string authCode)
+        {
+            Console.WriteLine("Result: " + result);
+            Console.WriteLine("Message: " + message);
+            Console.WriteLine("Reference number: " + referenceNumber);
+            Console.WriteLine("Auth code: " + authCode);
         }
     }
 }

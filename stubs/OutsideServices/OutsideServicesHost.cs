@@ -33,6 +33,8 @@ namespace OutsideServices
 
         public FreeStoneService FreeStone { get; } = new FreeStoneService();
 
+        public PayPalService PayPal { get; } = new PayPalService();
+
         public string BaseUrl { get; }
 
         public OutsideServicesHost(int port)
@@ -65,19 +67,29 @@ namespace OutsideServices
                     else if (path.StartsWith("/freestone/", StringComparison.OrdinalIgnoreCase))
                         reply = FreeStone.Handle(context.Request.HttpMethod, path.Substring("/freestone/".Length), context.Request.Headers["Authorization"], body,
                             context.Request.ContentType?.StartsWith("application/x-www-form-urlencoded") == true ? HttpUtility.ParseQueryString(body) : context.Request.QueryString);
+                    else if (path.StartsWith("/paypal/", StringComparison.OrdinalIgnoreCase))
+                        reply = PayPal.Handle(context.Request.HttpMethod, path.Substring("/paypal/".Length), context.Request.Headers["Authorization"], body, context.Request.QueryString);
                     else
                         reply = new Reply(404, "{\"message\":\"Not found\"}");
                 }
                 catch (Exception ex)
                 {
+                    Console.Error.WriteLine(ex);
                     reply = new Reply(500, "{\"message\":" + Newtonsoft.Json.JsonConvert.ToString(ex.Message) + "}");
                 }
-                byte[] bytes = Encoding.UTF8.GetBytes(reply.Body);
-                context.Response.StatusCode = reply.Status;
-                context.Response.ContentType = reply.ContentType;
-                context.Response.ContentLength64 = bytes.Length;
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                try
+                {
+                    byte[] bytes = Encoding.UTF8.GetBytes(reply.Body);
+                    context.Response.StatusCode = reply.Status;
+                    context.Response.ContentType = reply.ContentType;
+                    context.Response.ContentLength64 = bytes.Length;
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(ex.Message);
+                }
             }
         }
 

@@ -4,7 +4,6 @@ using Zallevia.Framework.DataServices;
 using Zallevia.Framework.Application;
 using Zallevia.Framework.BusinessLogic.GenericEntity;
 using Zallevia.Services.Framework.Endpoints;
-using Zallevia.Metadata;
 using Zallevia.Integrations.Utilities;
 using Zallevia.Security.Provider.Factory;
 using System;

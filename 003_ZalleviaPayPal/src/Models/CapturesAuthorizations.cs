@@ -38,4 +38,11 @@ namespace Zallevia.PayPal.Models
         public DateTime update_time { get; set; }
         public Link[] links { get; set; }
     }
+
+    /// <summary>
+    /// Fee breakdown of a capture; none of its fields are read.
+    /// </summary>
+    public class Seller_Receivable_Breakdown
+    {
+    }
 }

@@ -12,4 +12,15 @@ namespace Zallevia.PayPal.Models
         public List<paymentTypeInformation> paymentTypes { get; set; }
     }
 
+    /// <summary>
+    /// A payment type of the merchant account; type is its credit card type's name.
+    /// </summary>
+    public class paymentTypeInformation
+    {
+        public int id { get; set; }
+        public string name { get; set; }
+        public string type { get; set; }
+        public int currencyTypeID { get; set; }
+    }
+
 }

@@ -22,6 +22,11 @@ namespace Zallevia.PayPal.Models
         public DateTime update_time { get; set; }
     }
 
+    public class Capture
+    {
+        public string id { get; set; }
+    }
+
     public class Seller_Protection
     {
         public string status { get; set; }

@@ -8,7 +8,7 @@ using Zallevia.Framework.BusinessLogic.ProcessPipeline;
 using Zallevia.Integrations.Utilities;
 using Newtonsoft.Json;
 using Zallevia.PayPal.Models;
-using Zallevia.PayPal.Models.EndpointResponse;
+using static Zallevia.PayPal.Models.EndpointResponse;
 
 namespace Zallevia.PayPal.ProcessFlows
 {
