@@ -1,5 +1,35 @@
--- The procedures that the PayPal gateway plug-in calls.
+-- The PayPal part's webhook and remote payment records, and the procedures that the gateway
+-- plug-in calls.
 USE Zallevia;
+
+-- Webhook notifications as received: WebhookProcessorPC sets Type, Completed and Log.
+CREATE TABLE WebhookResponses (
+  ID BIGINT AUTO_INCREMENT PRIMARY KEY,
+  System VARCHAR(100) NULL,
+  RawData LONGTEXT NULL,
+  Headers LONGTEXT NULL,
+  Type VARCHAR(100) NULL,
+  Completed BOOLEAN NOT NULL DEFAULT FALSE,
+  Log TEXT NULL
+);
+CREATE VIEW vwWebhookResponses AS SELECT * FROM WebhookResponses;
+
+-- Payments made on a web page: RawRequest holds the answer of paypalcreateorder; RemotePaymentProcessorPC
+-- takes Pending records to Completed or Error.
+CREATE TABLE RemotePaymentRecords (
+  ID BIGINT AUTO_INCREMENT PRIMARY KEY,
+  RawRequest LONGTEXT NULL,
+  RawResponse LONGTEXT NULL,
+  EntityIDRequestedPayment BIGINT NULL,
+  EntityRecordIDRequestedPayment VARCHAR(255) NULL,
+  MerchantAccountID BIGINT NULL,
+  IsSaveForFutureUseChecked BOOLEAN NOT NULL DEFAULT FALSE,
+  PaymentStatus VARCHAR(20) NOT NULL DEFAULT 'Pending',
+  PaymentTypeIDUsed BIGINT NULL,
+  RequestedAmount DECIMAL(14,2) NULL,
+  ErrorInfo TEXT NULL
+);
+CREATE VIEW vwRemotePaymentRecords AS SELECT * FROM RemotePaymentRecords;
 
 DELIMITER //
 -- The merchant account's attributes (USERNAME, PASSWORD, GATEWAYLOCATION, ISLOGGING, ...).

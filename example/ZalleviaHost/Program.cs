@@ -3,15 +3,21 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using Zallevia.Applications.OrderEntry.Payments;
 using Zallevia.Framework.Application;
+using Zallevia.Framework.BusinessLogic.GenericEntity;
 using Zallevia.Framework.BusinessLogic.ProcessPipeline;
 using Zallevia.Framework.DataServices;
 using Zallevia.Integrations;
 using Zallevia.Integrations.Interface;
 using Zallevia.Integrations.Utilities;
 using Zallevia.PayPal;
+using Zallevia.PayPal.Endpoint;
+using Zallevia.Services.Framework.Endpoints;
 
 namespace ZalleviaHost
 {
@@ -41,10 +47,12 @@ namespace ZalleviaHost
                     return Authorize(app, data, long.Parse(args[1]));
                 case "capture":
                     return Capture(app, data, args[1]);
+                case "serve":
+                    return Serve(args.Length > 1 ? int.Parse(args[1]) : 8086);
                 default:
                     Console.WriteLine("usage: ZalleviaHost integration <IntegrationSystemID>");
                     Console.WriteLine("       ZalleviaHost component <ClassName> [Name=Value ...]   (GEObject=<Entity>:<ID> loads that record)");
-                    Console.WriteLine("       ZalleviaHost authorize <PaymentID> | capture <ProcessorRefNumber>");
+                    Console.WriteLine("       ZalleviaHost authorize <PaymentID> | capture <ProcessorRefNumber> | serve [port]");
                     return 2;
             }
         }
@@ -58,6 +66,7 @@ namespace ZalleviaHost
             string className = args[1];
             string assemblyName = string.Join(".", className.Split('.'), 0, 2);
             IProcessComponent component = (IProcessComponent)app.CreateInstanceFromRepository(className, assemblyName, className);
+            ClientAddress clientInput = null;
             for (int i = 2; i < args.Length; i++)
             {
                 string name = args[i].Substring(0, args[i].IndexOf('='));
@@ -67,13 +76,71 @@ namespace ZalleviaHost
                     int colon = value.LastIndexOf(':');
                     component.Properties.AddProperty(name, app.GetEntityObject(value.Substring(0, colon), long.Parse(value.Substring(colon + 1))));
                 }
+                else if (name.StartsWith("clientInput."))
+                {
+                    clientInput = clientInput ?? new ClientAddress();
+                    typeof(ClientAddress).GetProperty(name.Substring("clientInput.".Length)).SetValue(clientInput, value);
+                    component.Properties.AddProperty("clientInput", clientInput);
+                }
                 else
                     component.Properties.AddProperty(name, value);
             }
             component.Config(app);
-            string result = component.Run();
+            string result;
+            try
+            {
+                result = component.Run();
+            }
+            catch (Exception ex)
+            {
+                result = "FAILURE (" + ex.Message + ")";
+            }
             Console.WriteLine(className + ": " + result);
-            return result == "SUCCESS" ? 0 : 1;
+            if (result != "SUCCESS")
+                return 1;
+            // A web caller that handed in its order (GE) saves it afterwards.
+            (component.Properties.GetProperty("GE") as ZalleviaGenericEntityBase)?.Save(false);
+            return 0;
+        }
+
+        /// <summary>The web caller's address object (clientInput.Name=Value arguments).</summary>
+        public class ClientAddress
+        {
+            public string Line1 { get; set; }
+            public string Line2 { get; set; }
+            public string City { get; set; }
+            public string StateProvince { get; set; }
+            public string PostalCode { get; set; }
+            public string Country { get; set; }
+        }
+
+        /// <summary>
+        /// The host's web routing: POST /&lt;action&gt; on 127.0.0.1 goes to PayPalEndpoints with the
+        /// request's headers and body.
+        /// </summary>
+        private static int Serve(int port)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            Console.WriteLine("PayPal endpoints on http://127.0.0.1:" + port + "/<action>");
+            while (true)
+            {
+                HttpListenerContext context = listener.GetContext();
+                ServiceRequestContext request = new ServiceRequestContext
+                {
+                    ControllerName = context.Request.Url.AbsolutePath.Trim('/'),
+                    Content = new StringContent(new StreamReader(context.Request.InputStream, Encoding.UTF8).ReadToEnd())
+                };
+                foreach (string header in context.Request.Headers.AllKeys)
+                    request.Headers[header] = context.Request.Headers.GetValues(header);
+                ServiceResponse response = new PayPalEndpoints().ProcessRequest(request);
+                byte[] body = Encoding.UTF8.GetBytes(response.Content.ReadAsString());
+                context.Response.StatusCode = (int)response.StatusCode;
+                context.Response.ContentType = response.Content.MediaType;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+                context.Response.Close();
+            }
         }
 
         /// <summary>

@@ -214,9 +214,10 @@ namespace Zallevia.Tests
     /// <summary>Merchant accounts, people, orders and card payments for the PayPal tests.</summary>
     public static class PayPalData
     {
-        public static long Merchant(OutsideServices.OutsideServicesHost host, string authType)
+        public static long Merchant(OutsideServices.OutsideServicesHost host, string authType, long? merchantID = null)
         {
-            long id = TestData.Insert("MerchantAccounts", ("Name", "PayPal " + authType), ("AuthType", authType));
+            long insertedID = TestData.Insert("MerchantAccounts", ("ID", merchantID), ("Name", "PayPal " + authType), ("AuthType", authType));
+            long id = merchantID ?? insertedID;
             foreach (var (name, value) in new[] { ("USERNAME", host.PayPal.ClientId), ("PASSWORD", host.PayPal.Secret), ("GATEWAYLOCATION", host.BaseUrl + "/paypal"), ("ISLOGGING", "false") })
                 TestData.Insert("MerchantAccountAttributes", ("MerchantAccountID", id), ("Attribute", name), ("Value", value));
             foreach (var (name, cardType) in new[] { ("Visa", 1), ("MasterCard", 2) })

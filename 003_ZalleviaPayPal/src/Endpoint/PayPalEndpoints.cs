@@ -65,7 +65,7 @@ namespace Zallevia.PayPal.Endpoint
                         tmp = app.GetEntityObject("WebhookResponses", -1);
                         tmp.SetValue("System", transGate.ComponentInfo);
                         tmp.SetValue("RawData", context.Content.ReadAsString());
-                        tmp.SetValue("Headers", new StringContent(JsonConvert.SerializeObject(context.Headers)));
+                        tmp.SetValue("Headers", JsonConvert.SerializeObject(context.Headers));
                         tmp.Save(false);
                         break;
                     case "paypaltoken":

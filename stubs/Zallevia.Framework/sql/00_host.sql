@@ -38,7 +38,9 @@ INSERT INTO Entities (Name, BaseTable, BaseView) VALUES
   ('Currency Types', 'CurrencyTypes', 'vwCurrencyTypes'),
   ('MerchantAccounts', 'MerchantAccounts', 'vwMerchantAccounts'),
   ('Addresses', 'Addresses', 'vwAddresses'),
-  ('Phone Numbers', 'PhoneNumbers', 'vwPhoneNumbers');
+  ('Phone Numbers', 'PhoneNumbers', 'vwPhoneNumbers'),
+  ('WebhookResponses', 'WebhookResponses', 'vwWebhookResponses'),
+  ('Remote Payment Records', 'RemotePaymentRecords', 'vwRemotePaymentRecords');
 UPDATE Entities SET ClassName = 'Zallevia.Applications.OrderEntry.OrdersEntity', AssemblyName = 'Zallevia.Framework' WHERE Name = 'Orders';
 UPDATE Entities SET ClassName = 'Zallevia.Framework.BusinessLogic.GenericEntity.Generated.PersonsClass', AssemblyName = 'Zallevia.Framework' WHERE Name = 'Persons';
 INSERT INTO Entities (Name, BaseTable, BaseView, ParentEntityID, ParentKeyField)
