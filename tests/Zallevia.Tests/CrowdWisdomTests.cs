@@ -52,9 +52,7 @@ namespace Zallevia.Tests
         {
             long systemID = System();
             long productID = TestData.Course("Engines");
-            long mappingID = TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID),
-                ("LinkedEntityID", TestData.NewApplication().GetEntityID("Products")), ("ZalleviaRecordID", productID));
-            TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
+            long mappingID = LmsLogs.QueueProduct(systemID, productID);
 
             DataRow log = LmsLogs.SendLast(systemID);
 
@@ -166,9 +164,7 @@ namespace Zallevia.Tests
         {
             long systemID = System(password: "wrong");
             long productID = TestData.Course("Refused");
-            long mappingID = TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID),
-                ("LinkedEntityID", TestData.NewApplication().GetEntityID("Products")), ("ZalleviaRecordID", productID));
-            TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
+            long mappingID = LmsLogs.QueueProduct(systemID, productID);
 
             DataRow log = LmsLogs.SendLast(systemID);
 

@@ -31,9 +31,6 @@ namespace Zallevia.Tests
 
         private static long EntityID(string name) => TestData.NewApplication().GetEntityID(name);
 
-        private long ProductMapping(long productID) => TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID),
-            ("LinkedEntityID", EntityID("Products")), ("ZalleviaRecordID", productID));
-
         private DataRow Mapping(string entity, long recordID) => TestData.Rows("SELECT * FROM IntegrationRecordMapping WHERE IntegrationSystemID = @p0 AND LinkedEntityID = @p1 AND ZalleviaRecordID = @p2",
             systemID, EntityID(entity), recordID).SingleOrDefault();
 
@@ -41,8 +38,7 @@ namespace Zallevia.Tests
         private long PublishedCourse(string name)
         {
             long productID = TestData.Course(name);
-            long mappingID = ProductMapping(productID);
-            TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
+            LmsLogs.QueueProduct(systemID, productID);
             Assert.Equal("Success", LmsLogs.SendLast(systemID)["Status"]);
             return productID;
         }
@@ -63,8 +59,7 @@ namespace Zallevia.Tests
         public void ProductCreateAndUpdate_CreateTheSeminarTopicAndProductThenPutTheSeminar()
         {
             long productID = TestData.Course("Difference Engines");
-            long mappingID = ProductMapping(productID);
-            TestData.Run(new AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
+            long mappingID = LmsLogs.QueueProduct(systemID, productID);
 
             DataRow log = LmsLogs.SendLast(systemID);
 

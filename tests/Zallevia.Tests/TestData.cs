@@ -70,6 +70,15 @@ namespace Zallevia.Tests
     /// <summary>Runs the LMS logs of an integration system through the process components.</summary>
     public static class LmsLogs
     {
+        /// <summary>Maps the product to the system and queues its ProductCreate log through AfterMappingSavedPC; gives the mapping's ID.</summary>
+        public static long QueueProduct(long systemID, long productID)
+        {
+            long mappingID = TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID),
+                ("LinkedEntityID", TestData.NewApplication().GetEntityID("Products")), ("ZalleviaRecordID", productID));
+            TestData.Run(new Zallevia.LMS.ProcessComponents.AfterMappingSavedPC(), ("GEObject", TestData.Entity("IntegrationRecordMapping", mappingID)));
+            return mappingID;
+        }
+
         public static DataRow Last(long systemID) =>
             TestData.Rows("SELECT * FROM vwIntegrationLog WHERE IntegrationSystemID = @p0 ORDER BY ID DESC LIMIT 1", systemID).Single();
 
