@@ -25,7 +25,7 @@ namespace Zallevia.Framework.DataServices
 
     public interface IZalleviaDataAction
     {
-        enum DSLCacheSetting { UseCache, NoCache }
+        enum DSLCacheSetting { NoCache }
     }
 
     /// <summary>

@@ -60,14 +60,12 @@ namespace Zallevia.Security.Provider.Factory
         public UserCredentials ContextUserCredentials { get; set; }
     }
 
-    /// <summary>The signed-in web user's context: sign-in is not rebuilt, so there is one only when the host sets it.</summary>
+    /// <summary>The signed-in web user's context: sign-in is not rebuilt, so there is none.</summary>
     public class ServiceCredentialContainerFactory
     {
         public static ServiceCredentialContainerFactory Instance { get; } = new ServiceCredentialContainerFactory();
 
-        public ServiceCredentialContext AuthenticatedContext { get; set; }
-
-        public ServiceCredentialContext GetAuthenticatedContext() => AuthenticatedContext;
+        public ServiceCredentialContext GetAuthenticatedContext() => null;
     }
 
     /// <summary>The credentials the host configures for web services that run without a signed-in user.</summary>

@@ -55,7 +55,6 @@ namespace Zallevia.Applications.OrderEntry.Payments
         public string AuthCode => m_iAuthCode;
         public string ReferenceNumber => m_sReferenceNumber;
         public string ZalleviaReferenceNumber => m_sZalleviaReferenceNumber;
-        public MessageTypes MessageType { get; private set; }
         public string Message { get; private set; } = string.Empty;
 
         public abstract string ComponentInfo { get; }
@@ -77,7 +76,6 @@ namespace Zallevia.Applications.OrderEntry.Payments
 
         protected void SetMessage(MessageTypes Type, string Message)
         {
-            MessageType = Type;
             this.Message = Message;
         }
 
