@@ -93,3 +93,9 @@ INSERT INTO OrderDetail (ID, OrderID, ProductID, Quantity, Price, Extended, Orig
 INSERT INTO Payments (ID, PersonID, PaymentTypeID, CurrencyTypeID, PaymentAmount, CCAccountNumber, CCExpireDate)
   VALUES (5, 1, 1, 1, -120, '-Ref Transaction-', '2030-12-01');
 INSERT INTO PaymentDetail (PaymentID, OrderID, OrderDetailID, Amount) VALUES (5, 8, 8, -120);
+-- Payment 6 (card, AuthOnly merchant) pays order 9: authorized, left to expire, then captured.
+INSERT INTO Orders (ID, OrderTypeID, ShipToID, BillToID, CurrencyTypeID) VALUES (9, 1, 1, 1, 1);
+INSERT INTO OrderDetail (ID, OrderID, ProductID, Price, Extended) VALUES (9, 9, 1, 120, 120);
+INSERT INTO Payments (ID, PersonID, PaymentTypeID, CurrencyTypeID, PaymentAmount, PaymentDate, CCAccountNumber, CCExpireDate, CCSecurityNumber)
+  VALUES (6, 1, 1, 1, 120, NOW(), '4111111111111111', '2030-12-01', '123');
+INSERT INTO PaymentDetail (PaymentID, OrderID, OrderDetailID, Amount) VALUES (6, 9, 9, 120);

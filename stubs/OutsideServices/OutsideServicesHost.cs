@@ -106,6 +106,8 @@ namespace OutsideServices
             int port = args.Length > 0 ? int.Parse(args[0]) : 8085;
             using (OutsideServicesHost host = new OutsideServicesHost(port).Start())
             {
+                if (args.Length > 1)
+                    host.PayPal.AuthorizationLifetime = TimeSpan.FromSeconds(double.Parse(args[1]));
                 Console.WriteLine("Outside services on " + host.BaseUrl + ": /crowdwisdom, /freestone/, /paypal/");
                 Thread.Sleep(Timeout.Infinite);
             }
