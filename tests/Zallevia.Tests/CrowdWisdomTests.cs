@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Configuration;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using Xunit;
 using Zallevia.LMS.ProcessComponents;
 
@@ -13,19 +11,6 @@ namespace Zallevia.Tests
     public class CrowdWisdomTests : IClassFixture<OutsideServicesFixture>
     {
         private readonly OutsideServices.OutsideServicesHost host;
-
-        /// <summary>
-        /// Under Mono the first SOAP proxy swaps the process's configuration for the web one, which
-        /// has no appSettings; the swap is made here once and undone, so the other tests keep the
-        /// test assembly's configuration.
-        /// </summary>
-        static CrowdWisdomTests()
-        {
-            FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
-            object applicationConfiguration = configSystem.GetValue(null);
-            _ = global::System.Web.Services.Configuration.WebServicesSection.Current;
-            configSystem.SetValue(null, applicationConfiguration);
-        }
 
         public CrowdWisdomTests(OutsideServicesFixture fixture)
         {

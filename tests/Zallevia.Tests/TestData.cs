@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using Xunit;
 using Zallevia.Framework.Application;
 using Zallevia.Framework.BusinessLogic.GenericEntity;
@@ -111,6 +113,20 @@ namespace Zallevia.Tests
     /// <summary>The outside-services stand-in, started in-process on a free port.</summary>
     public class OutsideServicesFixture : System.IDisposable
     {
+        /// <summary>
+        /// Under Mono the first SOAP proxy, or the first form that the stand-in reads with HttpUtility,
+        /// swaps the process's configuration for the web one, which has no appSettings; the swap is
+        /// made here once, before any test that starts the stand-in, and undone, so the tests keep the
+        /// test assembly's configuration.
+        /// </summary>
+        static OutsideServicesFixture()
+        {
+            FieldInfo configSystem = typeof(ConfigurationManager).GetField("configSystem", BindingFlags.Static | BindingFlags.NonPublic);
+            object applicationConfiguration = configSystem.GetValue(null);
+            _ = global::System.Web.Services.Configuration.WebServicesSection.Current;
+            configSystem.SetValue(null, applicationConfiguration);
+        }
+
         public OutsideServices.OutsideServicesHost Host { get; } = new OutsideServices.OutsideServicesHost(IntegrationsTests.FreePort()).Start();
 
         public void Dispose() => Host.Dispose();
