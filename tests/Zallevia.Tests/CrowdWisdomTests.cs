@@ -95,6 +95,13 @@ namespace Zallevia.Tests
 
             Assert.Equal(("Unsubscribe", "Success"), (log["LogType"], log["Status"]));
             Assert.DoesNotContain(host.CrowdWisdom.Subscriptions, s => s["productId"] == order.ProductID.ToString());
+
+            // A line that has lost its LMS data sends an empty checkout; the debug request stays empty.
+            var removed = ShippedOrder(systemID);
+            TestData.Run(new AfterOrderShippedPC(), ("OrderID", removed.OrderID.ToString()));
+            TestData.Data.ExecuteNonQueryParametrized("DELETE FROM OrderDetail WHERE ID = @p0", CommandType.Text, TestData.Data.GetDataParameter("@p0", removed.LineID));
+            log = LmsLogs.SendLast(systemID);
+            Assert.Equal(("Subscribe", "Success", ""), (log["LogType"], log["Status"], log["Request"]));
         }
 
         [Fact]
@@ -122,9 +129,12 @@ namespace Zallevia.Tests
             Assert.Equal(interaction["EducationUnit"], LmsLogs.Interaction(repeated["ID"])["EducationUnit"]);
             Assert.Single(TestData.Rows("SELECT ID FROM EducationUnits WHERE PersonID = @p0", order.PersonID));
 
-            LmsLogs.Credit(systemID, payload.Replace(order.LineID.ToString(), meetingOrder.LineID.ToString()));
+            LmsLogs.Credit(systemID, payload.Replace("\"TransactionID\":" + order.LineID, "\"TransactionID\":" + meetingOrder.LineID));
             DataRow meeting = TestData.Row("OrderMeetingDetail", meetingRegistrationID);
             Assert.Equal((3, 88m), (meeting["StatusID"], meeting["Score"]));
+
+            DataRow unknown = LmsLogs.Credit(systemID, payload.Replace("\"TransactionID\":" + order.LineID, "\"TransactionID\":987654321"));
+            Assert.Equal(("Error", "Failed to grab data for transaction ID (order line ID) 987654321. Manual intervention will be required."), (unknown["Status"], unknown["Response"]));
         }
 
         [Fact]

@@ -162,6 +162,11 @@ namespace Zallevia.Tests
 
             log = LmsLogs.Credit(systemID, "{\"TransactionID\":987654321,\"CompletionStatus\":\"Passed\"}");
             Assert.Equal(("Error", "Record Mapping Not Found"), (log["Status"], log["Response"]));
+
+            // A mapping whose order line is gone: the log ends in Error with the reason.
+            TestData.Insert("IntegrationRecordMapping", ("IntegrationSystemID", systemID), ("LinkedEntityID", EntityID("OrderLines")), ("ZalleviaRecordID", 987654321), ("IntegrationRecordID", "987654322"));
+            log = LmsLogs.Credit(systemID, "{\"TransactionID\":987654322,\"CompletionStatus\":\"Passed\"}");
+            Assert.Equal(("Error", "Failed to grab data for transaction ID (order line ID) 987654322. Manual intervention will be required."), (log["Status"], log["Response"]));
         }
     }
 }

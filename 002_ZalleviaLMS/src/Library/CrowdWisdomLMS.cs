@@ -219,7 +219,7 @@ namespace Zallevia.LMS.Library
                     result = crowdWisdomConnection.unsubscribeNotification(systemId, token, checkout);
                 }
 
-                if (debugMode)
+                if (debugMode && checkout.Length > 0)
                 {
                     responseBase.request = Zallevia.Integrations.Utilities.Helpers.GetXMLFromObject(checkout[0]);
                 }
@@ -438,6 +438,8 @@ namespace Zallevia.LMS.Library
                         {
                             integrationLogGE.SetValue("Status", Utilities.Status.Error.ToString());
                             integrationLogGE.SetValue("Response", string.Format("Failed to grab data for transaction ID (order line ID) {0}. Manual intervention will be required.", parsedData.TransactionID));
+                            integrationLogGE.Save(false, ref errors);
+                            responseBase.message = Zallevia.Integrations.Utilities.Methods.SafeString(integrationLogGE.GetValue("Response"));
                         }
                     }
                     else
@@ -678,8 +680,7 @@ namespace Zallevia.LMS.Library
         }
 
         /// <summary>
-        /// JSON shape of the completion callback. CreditValue is an integer, so a fractional credit
-        /// value in the payload does not fit this field.
+        /// JSON shape of the completion callback.
         /// </summary>
         public class DeserializerCreditClass
         {
@@ -690,7 +691,7 @@ namespace Zallevia.LMS.Library
             public DateTime CompletionDate;
             public string CreditType;
             public decimal Score;
-            public int CreditValue;
+            public decimal CreditValue;
         }
     }
 }

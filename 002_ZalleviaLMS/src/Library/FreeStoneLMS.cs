@@ -724,6 +724,8 @@ namespace Zallevia.LMS.Library
                     {
                         integrationLog.SetValue("Status", Utilities.Status.Error.ToString());
                         integrationLog.SetValue("Response", string.Format("Failed to grab data for transaction ID (order line ID) {0}. Manual intervention will be required.", deserialized.TransactionID));
+                        integrationLog.Save(false, ref interactionSaveError);
+                        responseObject.message = Methods.SafeString(integrationLog.GetValue("Response"));
                     }
                 }
                 else
@@ -952,8 +954,7 @@ namespace Zallevia.LMS.Library
         }
 
         /// <summary>
-        /// Shape of the completion payload. CreditValue is an int, so fractional credit values
-        /// would fail to deserialize. The payload's TransactionID must be the platform order ID.
+        /// Shape of the completion payload. The payload's TransactionID must be the platform order ID.
         /// </summary>
         public class DeserializerCreditClass
         {
@@ -962,7 +963,7 @@ namespace Zallevia.LMS.Library
             public DateTime CompletionDate;
             public string CreditType;
             public decimal Score;
-            public int CreditValue;
+            public decimal CreditValue;
         }
         #endregion
     }

@@ -108,7 +108,11 @@ namespace Zallevia.LMS.ProcessComponents
                                     // changes only Status on the log just created.
                                     parameterIntegrationLog.Clear();
                                     parameterIntegrationLog.Add("Status", Status.New.ToString());
-                                    Helpers.CreateUpdateRecord(this.Application, "IntegrationLog", integrationLogID, parameterIntegrationLog);
+                                    var (statusSaved, _, statusErrorMsg) = Helpers.CreateUpdateRecord(this.Application, "IntegrationLog", integrationLogID, parameterIntegrationLog);
+                                    if (!statusSaved)
+                                    {
+                                        throw new Exception(string.Format("Failed to set Integration Log ID {0} to New. Error: {1}", integrationLogID, statusErrorMsg));
+                                    }
                                 }
                                 else
                                 {
