@@ -583,6 +583,12 @@ namespace Zallevia.PayPal
                             }
                         }
                     }
+                    else if (!string.IsNullOrEmpty(refreNum))
+                    {
+                        // The caller named the original transaction: its own row tells a capture (refunded) from an authorization (voided).
+                        AuthorizationType = Methods.SafeString(ZalleviaDataAction.ExecuteScalarParametrized("SELECT TOP 1 pa.AuthorizationType FROM " + Application.GetEntityBaseDatabase("PaymentAuthorizations") + ".dbo." + Application.GetEntityBaseView("PaymentAuthorizations") + " pa " +
+                            " WHERE pa.ProcessorRefNumber = @ProcessorRefNumber ORDER BY pa.Sequence DESC", CommandType.Text, ZalleviaDataAction.GetDataParameter("@ProcessorRefNumber", SqlDbType.NVarChar, refreNum)));
+                    }
 
                     ZalleviaGenericEntityBase currencyTypeGE = Application.GetEntityObject("Currency Types", payment.CurrencyTypeID);
                     string paymentAmount = Methods.SafeString(Math.Abs(oAuthorizationParameters.AmountToAuthorize));
@@ -872,12 +878,12 @@ namespace Zallevia.PayPal
 
             if (response != null)
             {
-                if ((successfulStatuses.Contains(response.status)
-                    && PaymentGE.PaymentStatusID == 6 && oAuthorizationParameters.AmountToAuthorize == 0)
+                if (successfulStatuses.Contains(response.status)
+                    && ((PaymentGE.PaymentStatusID == 6 && oAuthorizationParameters.AmountToAuthorize == 0)
                     || oAuthorizationParameters.TenderType.Equals(TenderTypes.VISA)
                     || oAuthorizationParameters.TenderType.Equals(TenderTypes.Amex)
                     || oAuthorizationParameters.TenderType.Equals(TenderTypes.Other)
-                    || oAuthorizationParameters.TenderType.Equals(TenderTypes.Check))
+                    || oAuthorizationParameters.TenderType.Equals(TenderTypes.Check)))
                 {
                     retVal = ElectronicPaymentResults.Approved;
                     // Update the submitting Payments recordId with the new paypal VaultToken. 
@@ -1485,8 +1491,8 @@ namespace Zallevia.PayPal
 
             }
 
-            // The token in the request is not found in the vault
-            return true;
+            // A token that the vault does not hold counts as deleted; any other failure does not.
+            return responseRequest.Item2.StatusCode == HttpStatusCode.NotFound;
         }
 
         private string GetClientReferenceCode(PaymentsEntity PaymentGE)

@@ -20,6 +20,8 @@ namespace OutsideServices
         public string Secret = "pp-secret";
         /// <summary>How long an authorization can be captured; reauthorizing starts it again.</summary>
         public TimeSpan AuthorizationLifetime = TimeSpan.FromDays(3);
+        /// <summary>Card numbers whose issuer asks the payer to authenticate: an order paid with one waits in PAYER_ACTION_REQUIRED.</summary>
+        public HashSet<string> CardsNeedingPayerAction { get; } = new HashSet<string>();
 
         public Dictionary<string, JObject> Orders { get; } = new Dictionary<string, JObject>();
         public Dictionary<string, JObject> Authorizations { get; } = new Dictionary<string, JObject>();
@@ -106,7 +108,10 @@ namespace OutsideServices
                 Reply error = Confirm(order, card);
                 if (error.Status != 200)
                     return error;
-                Complete(order);
+                if (CardsNeedingPayerAction.Contains((string)card["number"]))
+                    order["status"] = "PAYER_ACTION_REQUIRED";
+                else
+                    Complete(order);
             }
             Orders[(string)order["id"]] = order;
             return Json(201, order);

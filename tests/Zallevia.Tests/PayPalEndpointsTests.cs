@@ -251,6 +251,7 @@ namespace Zallevia.Tests
             OrdersEntity billed = (OrdersEntity)TestData.Entity("Orders", orderID);
             TestData.Run(new IICMapOrderAddressToGE(), ("GE", billed), ("addressPrefix", "billto"), ("clientInput", address));
             Assert.Equal(("1 Main St", 2, string.Empty), (billed.BillToAddrLine1, billed.BillToCountryCodeID, billed.ShipToCity));
+            Assert.Equal((DBNull.Value, "1 Main St"), (billed.GetValue("ShipToAddressID"), TestData.Row("Addresses", Convert.ToInt64(billed.GetValue("BillToAddressID")))["Line1"]));
 
             address.Country = "Atlantis";
             Exception unknown = Assert.Throws<Exception>(() => TestData.Run(new IICMapOrderAddressToGE(), ("GE", TestData.Entity("Orders", orderID)), ("addressPrefix", "shipto"), ("clientInput", address)));

@@ -34,7 +34,7 @@ namespace Zallevia.Tests
 
         /// <summary>GetAuthorization as the payment screen calls it, for the payment's amount.</summary>
         private (ElectronicPaymentResults Result, PayPalElectronicPayment Gateway, PaymentsEntity Payment) Authorize(long paymentID, long merchantID,
-            TenderTypes tender = TenderTypes.VISA, double? amount = null)
+            TenderTypes tender = TenderTypes.VISA, double? amount = null, string originalReference = "")
         {
             PayPalElectronicPayment gateway = Gateway(merchantID);
             PaymentsEntity payment = (PaymentsEntity)app.GetEntityObject("Payments", paymentID);
@@ -45,7 +45,8 @@ namespace Zallevia.Tests
                 AuthorizationType = merchantID == authCaptureMerchant ? AuthorizationTypes.AuthCapture : AuthorizationTypes.AuthOnly,
                 AmountToAuthorize = amount ?? (double)payment.PaymentAmount,
                 UseCVV2 = true,
-                UseReferenceTransactions = true
+                UseReferenceTransactions = true,
+                OriginalProcessorRefNumber = originalReference
             });
             return (result, gateway, payment);
         }
@@ -149,6 +150,15 @@ namespace Zallevia.Tests
 
             Assert.Equal((ElectronicPaymentResults.Approved, authorizationID), (voided, voidGateway.ReferenceNumber));
             Assert.Equal("VOIDED", (string)payPal.Authorizations[authorizationID]["status"]);
+
+            // The screen may name the original capture itself: it is refunded, not voided.
+            long namedOrderID = PayPalData.Order(personID, 30);
+            long namedPaymentID = PayPalData.CardPayment(personID, authCaptureMerchant, namedOrderID, 30);
+            string namedCaptureID = Authorize(namedPaymentID, authCaptureMerchant).Gateway.ZalleviaReferenceNumber;
+            PayPalData.RecordAuthorization(namedPaymentID, "Capture", namedCaptureID);
+            var (named, namedGateway, _) = Authorize(Credit(namedOrderID, 30), authOnlyMerchant, originalReference: namedCaptureID);
+            Assert.Equal(ElectronicPaymentResults.Approved, named);
+            Assert.Equal(namedCaptureID, (string)payPal.Refunds[namedGateway.ReferenceNumber]["capture_id"]);
         }
 
         [Fact]
@@ -171,6 +181,11 @@ namespace Zallevia.Tests
             Assert.Equal(ElectronicPaymentResults.Error, declinedResult);
             Assert.StartsWith("PayPal Rest: UNPROCESSABLE_ENTITY: ", declinedGateway.Message);
             Assert.Contains("CARD_NUMBER_INVALID - Field: /payment_source/card/number", declinedGateway.Message);
+
+            payPal.CardsNeedingPayerAction.Add("4000000000003220");
+            long challenged = PayPalData.CardPayment(personID, authOnlyMerchant, orderID, 10, ("CCAccountNumber", "4000000000003220"));
+            var (challengedResult, challengedGateway, _) = Authorize(challenged, authOnlyMerchant);
+            Assert.Equal((ElectronicPaymentResults.Error, string.Empty), (challengedResult, challengedGateway.ZalleviaReferenceNumber));
         }
 
         [Fact]

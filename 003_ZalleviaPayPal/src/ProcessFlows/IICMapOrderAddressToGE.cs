@@ -89,9 +89,12 @@ namespace Zallevia.PayPal.ProcessFlows
                 // Save address
                 if (addressRecord.Save(false))
                 {
-                    // The new address ID is always written to the ship-to link, even when the
-                    // prefix maps the fields to Bill To.
-                    _mappedGe.SetValue("shipToAddressID", addressRecord.RecordID);
+                    // The new address ID is linked as Ship To or Bill To, as the prefix maps the fields.
+                    _mappedGe.SetValue(Methods.SafeString(oProperties.GetProperty("addressPrefix")).ToLower() == "shipto" ? "shipToAddressID" : "billToAddressID", addressRecord.RecordID);
+                }
+                else
+                {
+                    throw new Exception("Failed to save the address. " + addressRecord.LastError);
                 }
 
                 var t = _mappedGe.Fields["shiptostate"];

@@ -97,7 +97,10 @@ namespace Zallevia.PayPal.ProcessFlows
                     // in-memory changes.
                     GEObject.SetValue("Completed", true);
                     GEObject.SetValue("Log", $"New SPM created for {spmResponse.EntityName} with ID {spmResponse.RecordId}");
-                    GEObject.Save(false, ref errorMessage);
+                    if (!GEObject.Save(false, ref errorMessage))
+                    {
+                        throw new Exception(errorMessage);
+                    }
                 }
             }
             catch (Exception excep)

@@ -130,6 +130,7 @@ CREATE TABLE Orders (
   ShipToZipCode VARCHAR(20) NULL,
   ShipToCountryCodeID BIGINT NULL,
   ShipToAddressID BIGINT NULL,
+  BillToAddressID BIGINT NULL,
   SubTotal DECIMAL(14,2) NOT NULL DEFAULT 0,
   GrandTotal DECIMAL(14,2) NOT NULL DEFAULT 0
 );
