@@ -21,8 +21,8 @@ if ! mariadb-admin -S "$dir/sock" -uroot ping >/dev/null 2>&1; then
   mariadb-admin -S "$dir/sock" -uroot ping >/dev/null
 fi
 
-for f in "$top"/stubs/Zallevia.Framework/sql/*.sql "$top"/001_ZalleviaIntegrations/sql/*.sql \
-         "$top"/002_ZalleviaLMS/sql/*.sql "$top"/003_ZalleviaPayPal/sql/*.sql "$@"; do
+for f in "$top"/stubs/Zallevia.Framework/sql/*.sql "$top"/Zallevia.Integrations/sql/*.sql \
+         "$top"/Zallevia.LMS/sql/*.sql "$top"/Zallevia.PayPal/sql/*.sql "$@"; do
   [ -f "$f" ] || continue
   "${client[@]}" < "$f"
 done

@@ -1,5 +1,5 @@
 // Stand-in for the CrowdWisdom LMS SOAP 1.1 service: the operations that the proxy in
-// 002_ZalleviaLMS/src/Services/IntegrationService.cs calls, with state in memory.
+// Zallevia.LMS/src/Services/IntegrationService.cs calls, with state in memory.
 using System;
 using System.Collections.Generic;
 using System.Linq;

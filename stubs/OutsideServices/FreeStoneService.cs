@@ -1,4 +1,4 @@
-// Stand-in for the FreeStone LMS REST API: the calls of 002_ZalleviaLMS/src/FreeStone/FreestoneClient.cs,
+// Stand-in for the FreeStone LMS REST API: the calls of Zallevia.LMS/src/FreeStone/FreestoneClient.cs,
 // with basic auth and state in memory.
 using System;
 using System.Collections.Generic;

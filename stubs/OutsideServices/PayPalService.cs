@@ -1,4 +1,4 @@
-// Stand-in for the PayPal REST API: the calls of 003_ZalleviaPayPal (oauth2 token, client token,
+// Stand-in for the PayPal REST API: the calls of Zallevia.PayPal (oauth2 token, client token,
 // orders, authorizations, captures, vault payment tokens), with state in memory.
 using System;
 using System.Collections.Generic;
