@@ -101,17 +101,17 @@ namespace Zallevia.Integrations
     {
       // Dictionary.Add throws on a repeated Name, so two log types with the same name for one
       // system make Config fail.
-      Dictionary<string, int> temp = new Dictionary<string, int>();
+      Dictionary<string, int> logTypeIDs = new Dictionary<string, int>();
 
       DataTable dtLogTypes = Helpers.GetIntegrationLogTypes(this.Application, this.DataAction, IntegrationSystemID);
       foreach (DataRow row in dtLogTypes.Rows)
       {
         // A DBNull Name becomes an empty key, and an ID that cannot convert becomes -1 through
         // SafeInt.
-        temp.Add(row["Name"].SafeString(), row["ID"].SafeInt());
+        logTypeIDs.Add(row["Name"].SafeString(), row["ID"].SafeInt());
       }
 
-      return temp;
+      return logTypeIDs;
     }
 
     /// <summary>

@@ -302,7 +302,7 @@ namespace Zallevia.LMS.Library
                 {
                     // Without orders, both IDs must be positive integers in the payload, because
                     // nothing else identifies the learner or the course.
-                    if (Zallevia.Integrations.Utilities.Methods.SafeInt(parsedData.PersonID) > 0 && Zallevia.Integrations.Utilities.Methods.SafeInt(parsedData.ProductID) > 0)
+                    if (parsedData.PersonID > 0 && parsedData.ProductID > 0)
                     {
                         interactionGE.SetValue("IntegrationLog", integrationLogID);
                         interactionGE.SetValue("ProductID", parsedData.ProductID);
@@ -350,7 +350,7 @@ namespace Zallevia.LMS.Library
                     // In order mode the transaction ID is the order line ID, and the stored
                     // procedure resolves person, product, order and registrations from it. The
                     // payload's own PersonID and ProductID are ignored here.
-                    if (Zallevia.Integrations.Utilities.Methods.SafeInt(parsedData.TransactionID) > 0)
+                    if (parsedData.TransactionID > 0)
                     {
                         System.Data.DataTable LMSInformation = GetLMSInformationFromOrderLineID(parsedData.TransactionID);
 

@@ -167,7 +167,7 @@ namespace Zallevia.LMS.Library
             {
                 if (response.StatusCode == HttpStatusCode.Created)
                 {
-                    Dictionary<string, object> topocInput = new Dictionary<string, object>();
+                    Dictionary<string, object> topicInput = new Dictionary<string, object>();
                     // Now get the Full seminar, with its ID
                     Dictionary<string, object> deserializedResponse = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content);
                     // The ID from the create response is the seminar topic. It is used both to
@@ -179,7 +179,7 @@ namespace Zallevia.LMS.Library
 
                     // The topic_id sent with the product is read from the full topic response, not
                     // reused from the create response.
-                    topocInput["topic_id"] = deserializedResponse["ID"].ToString();
+                    topicInput["topic_id"] = deserializedResponse["ID"].ToString();
                     DataTable productTable = GetProductInformationFromProductID(productId);
                     DataRow product_row = productTable.Rows[0];
 
@@ -193,19 +193,19 @@ namespace Zallevia.LMS.Library
                             // attribute was not configured, the dictionary is null and this line
                             // throws.
                             this.mediumMappings.TryGetValue(product_row[column].ToString(), out mediumID);
-                            topocInput[column.ColumnName] = mediumID;
+                            topicInput[column.ColumnName] = mediumID;
                         }
                         else if (column.DataType == System.Type.GetType("System.Boolean"))
                         {
-                            topocInput[column.ColumnName] = Convert.ToBoolean(product_row[column]);
+                            topicInput[column.ColumnName] = Convert.ToBoolean(product_row[column]);
                         }
                         else
                         {
-                            topocInput[column.ColumnName] = product_row[column].ToString();
+                            topicInput[column.ColumnName] = product_row[column].ToString();
                         }
                     }
 
-                    response = freestoneClient.ProductPost(topocInput);
+                    response = freestoneClient.ProductPost(topicInput);
 
                     if (response.StatusCode == HttpStatusCode.Created)
                     {
@@ -457,7 +457,7 @@ namespace Zallevia.LMS.Library
                                         // the outer quotes trimmed so that a single flat object
                                         // remains to deserialize. For example, the body
                                         // "[{\"order_id\":7}]" becomes {"order_id":7}.
-                                        Dictionary<string, object> deserializedResponse = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content.Replace("\\", "").Replace("\\", "").Replace("[", "").Replace("]", "").Trim(new Char[] { '\"' }));
+                                        Dictionary<string, object> deserializedResponse = JsonConvert.DeserializeObject<Dictionary<string, object>>(response.Content.Replace("\\", "").Replace("[", "").Replace("]", "").Trim(new Char[] { '\"' }));
 
                                         geIntegrationMapping.SetValue("IntegrationSystemID", this.IntegrationSystem);
                                         geIntegrationMapping.SetValue("LinkedEntityID", Application.GetEntityID("OrderLines"));
@@ -628,9 +628,9 @@ namespace Zallevia.LMS.Library
                 // ID -1 gives a new, unsaved interaction record.
                 ZalleviaGenericEntityBase interaction = Application.GetEntityObject("LearningManagementSystemInteractions", -1);
 
-                string response = Methods.SafeString(integrationLog.GetValue("Request"));
-                responseObject.request = response;
-                DeserializerCreditClass deserialized = JsonConvert.DeserializeObject<DeserializerCreditClass>(response);
+                string integrationLogRequest = Methods.SafeString(integrationLog.GetValue("Request"));
+                responseObject.request = integrationLogRequest;
+                DeserializerCreditClass deserialized = JsonConvert.DeserializeObject<DeserializerCreditClass>(integrationLogRequest);
 
                 //get the order line mapped to the transaction ID
                 ZalleviaGenericEntityBase orderLineMapping = Helpers.GetIntegrationMappingByIntegrationRecord(Application, DataAction, IntegrationSystem, Application.GetEntityID("OrderLines"), deserialized.TransactionID.ToString());
@@ -655,7 +655,6 @@ namespace Zallevia.LMS.Library
                         interaction.SetValue("ClassRegistration", orderdetails.Rows[0]["ClassRegistration"]);
                         interaction.SetValue("MeetingRegistration", orderdetails.Rows[0]["MeetingRegistration"]);
                         integrationLog.SetValue("LinkedEntityRecordID", orderdetails.Rows[0]["PersonID"]);
-                        integrationLog.SetValue("DateResponseReceived", DateTime.Now);
                         integrationLog.SetValue("DateResponseReceived", DateTime.Now);
                         integrationLog.SetValue("Status", Utilities.Status.Pending.ToString());
 
@@ -759,7 +758,7 @@ namespace Zallevia.LMS.Library
         public override string CreateEducationUnitRecord(ZalleviaGenericEntityBase interactionGE, int PersonID, int MeetingRegistrationID, int ClassRegistrationID, bool useOrders, int LogTypeID)
         {
             string errorMessage = string.Empty;
-            decimal EducatonalUnits = Methods.SafeDecimal(interactionGE.GetValue("CreditValue"));
+            decimal EducationUnits = Methods.SafeDecimal(interactionGE.GetValue("CreditValue"));
             decimal Score = Methods.SafeDecimal(interactionGE.GetValue("Score"));
             string CompletionStatus = Methods.SafeString(interactionGE.GetValue("CompletionStatus"));
 
@@ -775,12 +774,12 @@ namespace Zallevia.LMS.Library
                 // one is only rewritten when the payload carries a positive credit value, so a
                 // zero-credit repeat leaves the earlier record as it was. EducationUnitID then
                 // decides which record is loaded: a value of 0 or less loads a new one.
-                if (EducationUnitID <= 0 || EducationUnitID > 0 && EducatonalUnits > 0)
+                if (EducationUnitID <= 0 || EducationUnitID > 0 && EducationUnits > 0)
                 {
                     ZalleviaGenericEntityBase eduUnitGE = Application.GetEntityObject("Education Units", EducationUnitID);
                     eduUnitGE.SetValue("PersonID", PersonID);
                     eduUnitGE.SetValue("Status", "Approved");
-                    eduUnitGE.SetValue("EducationUnits", EducatonalUnits);
+                    eduUnitGE.SetValue("EducationUnits", EducationUnits);
                     eduUnitGE.SetValue("OrderMeetingDetailID", MeetingRegistrationID);
                     eduUnitGE.SetValue("ClassRegistrationID", ClassRegistrationID);
                     eduUnitGE.SetValue("Source", "External");

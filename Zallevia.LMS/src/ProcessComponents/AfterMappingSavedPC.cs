@@ -80,30 +80,30 @@ namespace Zallevia.LMS.ProcessComponents
                             long mappingID = Helpers.GetIntegrationMappingIDBySystemEntityAndZalleviaRecord(Application, DataAction,
                                                                                                    integrationSystemID,
                                                                                                    linkedEntityID,
-                                                                                                   zalleviaRecordID).SafeLong();
+                                                                                                   zalleviaRecordID);
                             //Build a set of values for the new Integration Log
-                            Dictionary<string, object> ig = new Dictionary<string, object>();
+                            Dictionary<string, object> parameterIntegrationLog = new Dictionary<string, object>();
 
-                            ig.Add("IntegrationSystemID", integrationSystemID);
-                            ig.Add("LinkedEntityRecordID", zalleviaRecordID);
-                            ig.Add("LinkedEntityID", linkedEntityID);
-                            ig.Add("DateGenerated", System.DateTime.Now);
-                            ig.Add("Status", Utilities.Status.New.ToString());
+                            parameterIntegrationLog.Add("IntegrationSystemID", integrationSystemID);
+                            parameterIntegrationLog.Add("LinkedEntityRecordID", zalleviaRecordID);
+                            parameterIntegrationLog.Add("LinkedEntityID", linkedEntityID);
+                            parameterIntegrationLog.Add("DateGenerated", System.DateTime.Now);
+                            parameterIntegrationLog.Add("Status", Utilities.Status.New.ToString());
                             // A mapping that has no external ID yet has never been created on the
                             // platform, so it gets a create log. Otherwise it gets an update log.
                             if (string.IsNullOrEmpty(integrationRecordId))
                             {
-                                ig.Add("LogTypeID", Helpers.GetIntegrationLogTypeID(Application, DataAction, integrationSystemID, "ProductCreate"));
+                                parameterIntegrationLog.Add("LogTypeID", Helpers.GetIntegrationLogTypeID(Application, DataAction, integrationSystemID, "ProductCreate"));
                             }
                             else
                             {
-                                ig.Add("LogTypeID", Helpers.GetIntegrationLogTypeID(Application, DataAction, integrationSystemID, "ProductUpdate"));
+                                parameterIntegrationLog.Add("LogTypeID", Helpers.GetIntegrationLogTypeID(Application, DataAction, integrationSystemID, "ProductUpdate"));
 
                             }
 
                             // The new log starts as New; the status must reach Sent before
                             // ProcessInteractionRecordPC will send it.
-                            var (success, iLogID, saveError) = Helpers.CreateUpdateRecord(Application, "IntegrationLog", ig);
+                            var (success, iLogID, saveError) = Helpers.CreateUpdateRecord(Application, "IntegrationLog", parameterIntegrationLog);
                             LogSaved = success;
                             errorMessage = saveError;
 

@@ -157,8 +157,7 @@ namespace Zallevia.LMS.ProcessComponents
              {
                         DataAction.GetDataParameter("OrderID", SqlDbType.BigInt, OrderID)
              };
-            var result = DataAction.GetDataTableParametrized(qualifiedCommand, CommandType.StoredProcedure, sqlParams);
-            return result;
+            return DataAction.GetDataTableParametrized(qualifiedCommand, CommandType.StoredProcedure, sqlParams);
         }
     }
 }

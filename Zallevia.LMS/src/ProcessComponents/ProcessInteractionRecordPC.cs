@@ -164,7 +164,7 @@ namespace Zallevia.LMS.ProcessComponents
                                         DataAction,
                                         IntegrationSystemID,
                                         Application.GetEntityID("Products"),
-                                        LinkedRecordID).SafeLong();
+                                        LinkedRecordID);
 
                                     if (logType.Equals("ProductCreate"))
                                     {
@@ -213,7 +213,7 @@ namespace Zallevia.LMS.ProcessComponents
                                         DataAction,
                                         IntegrationSystemID,
                                         Application.GetEntityID("OrderLines"),
-                                        OrderLineID).SafeLong();
+                                        OrderLineID);
                                     // An order line may have no mapping, so RecordMappingID is set
                                     // only when one is found.
                                     if (MappingID > 0)
