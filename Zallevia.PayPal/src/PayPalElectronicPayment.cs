@@ -382,15 +382,8 @@ namespace Zallevia.PayPal
 
             if (payment.Comments.Equals("CSHPP") && oAuthorizationParameters.AmountToAuthorize >= 0)
             {
-                ElectronicPaymentCaptureParams param = new ElectronicPaymentCaptureParams();
-
                 m_sReferenceNumber = Methods.SafeString(payment.GetValue("ReferenceTransactionNumber"));
                 m_sZalleviaReferenceNumber = payment.RefundPayeeName;
-                param.NewCaptureAmount = Math.Abs(Methods.SafeDouble(oAuthorizationParameters.AmountToAuthorize));
-
-                param.OriginalReferenceNumber = m_sReferenceNumber;
-
-                param.TenderType = oAuthorizationParameters.TenderType;
                 m_iAuthCode = payment.CCAuthCode;
 
                 return ElectronicPaymentResults.Approved;
@@ -541,7 +534,7 @@ namespace Zallevia.PayPal
                     long originalOrderId = Methods.SafeLong(orderGE.GetValue("OriginalOrderID"));
                     long originalPaymentId = Methods.SafeLong(payment.GetValue("OriginalPaymentID"));
 
-                    string refreNum = oAuthorizationParameters.OriginalProcessorRefNumber;
+                    string originalRefNum = oAuthorizationParameters.OriginalProcessorRefNumber;
                     String AuthorizationType = string.Empty;
                     if ((originalOrderId > 0 || originalPaymentId > 0) && string.IsNullOrEmpty(oAuthorizationParameters.OriginalProcessorRefNumber))
                     {
@@ -572,22 +565,22 @@ namespace Zallevia.PayPal
                         if (dtPaymentAuthorizations != null && dtPaymentAuthorizations.Rows.Count > 0)
                         {
                             AuthorizationType = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["AuthorizationType"]);
-                            refreNum = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["ProcessorRefNumber"]);
+                            originalRefNum = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["ProcessorRefNumber"]);
                             if (AuthorizationType.Equals("Capture"))
                             {
-                                refreNum = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["ProcessorRefNumber"]);
+                                originalRefNum = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["ProcessorRefNumber"]);
                             }
                             else
                             {
-                                refreNum = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["ProcessorRefNumber"]);
+                                originalRefNum = Methods.SafeString(dtPaymentAuthorizations.Rows[0]["ProcessorRefNumber"]);
                             }
                         }
                     }
-                    else if (!string.IsNullOrEmpty(refreNum))
+                    else if (!string.IsNullOrEmpty(originalRefNum))
                     {
                         // The caller named the original transaction: its own row tells a capture (refunded) from an authorization (voided).
                         AuthorizationType = Methods.SafeString(ZalleviaDataAction.ExecuteScalarParametrized("SELECT TOP 1 pa.AuthorizationType FROM " + Application.GetEntityBaseDatabase("PaymentAuthorizations") + ".dbo." + Application.GetEntityBaseView("PaymentAuthorizations") + " pa " +
-                            " WHERE pa.ProcessorRefNumber = @ProcessorRefNumber ORDER BY pa.Sequence DESC", CommandType.Text, ZalleviaDataAction.GetDataParameter("@ProcessorRefNumber", SqlDbType.NVarChar, refreNum)));
+                            " WHERE pa.ProcessorRefNumber = @ProcessorRefNumber ORDER BY pa.Sequence DESC", CommandType.Text, ZalleviaDataAction.GetDataParameter("@ProcessorRefNumber", SqlDbType.NVarChar, originalRefNum)));
                     }
 
                     ZalleviaGenericEntityBase currencyTypeGE = Application.GetEntityObject("Currency Types", payment.CurrencyTypeID);
@@ -614,7 +607,7 @@ namespace Zallevia.PayPal
                             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
                                 (Method.POST,
                                 payPalConnection,
-                                refundCaptureURL.Replace("{captureId}", refreNum),
+                                refundCaptureURL.Replace("{captureId}", originalRefNum),
                                 refund,
                                 null,
                                 oAuthResponse
@@ -638,18 +631,8 @@ namespace Zallevia.PayPal
                                     // Set authorization code to the refund ID found here
                                     if (!string.IsNullOrEmpty(response.id))
                                         m_iAuthCode = response.id;
-                                    else if (!string.IsNullOrEmpty(response.id))
-                                        m_iAuthCode = response.id;
                                     else
                                         m_iAuthCode = "Not Provided";
-                                    ElectronicPaymentCaptureParams param = new ElectronicPaymentCaptureParams();
-                                    var referenceNumber = response.id;
-                                    String sResultRefNum = String.Empty;
-
-                                    param.NewCaptureAmount = Math.Abs(oAuthorizationParameters.AmountToAuthorize);
-
-                                    param.OriginalReferenceNumber = referenceNumber;
-                                    param.TenderType = oAuthorizationParameters.TenderType;
                                     retVal = ElectronicPaymentResults.Approved;
                                 }
                             }
@@ -667,7 +650,7 @@ namespace Zallevia.PayPal
                             responseRequest = Library.RestSharpWrapper.MakeRestSharpCall
                                 (Method.POST,
                                 payPalConnection,
-                                voidAuthorizationURL.Replace("{authorizationId}", refreNum),
+                                voidAuthorizationURL.Replace("{authorizationId}", originalRefNum),
                                 null,
                                 null,
                                 oAuthResponse
@@ -677,22 +660,12 @@ namespace Zallevia.PayPal
                             if (responseRequest.Item2.IsSuccessful)
                             {
 
-                                m_sReferenceNumber = refreNum;
+                                m_sReferenceNumber = originalRefNum;
                                 // Set authorization code to the voided authorization ID
-                                if (!string.IsNullOrEmpty(refreNum))
-                                    m_iAuthCode = refreNum;
-                                else if (!string.IsNullOrEmpty(refreNum))
-                                    m_iAuthCode = refreNum;
+                                if (!string.IsNullOrEmpty(originalRefNum))
+                                    m_iAuthCode = originalRefNum;
                                 else
                                     m_iAuthCode = "Not Provided";
-                                ElectronicPaymentCaptureParams param = new ElectronicPaymentCaptureParams();
-                                var referenceNumber = refreNum;
-                                String sResultRefNum = String.Empty;
-
-                                param.NewCaptureAmount = Math.Abs(oAuthorizationParameters.AmountToAuthorize);
-
-                                param.OriginalReferenceNumber = referenceNumber;
-                                param.TenderType = oAuthorizationParameters.TenderType;
                                 retVal = ElectronicPaymentResults.Approved;
 
                             }
@@ -772,18 +745,12 @@ namespace Zallevia.PayPal
                                 {
                                     retVal = ElectronicPaymentResults.Approved;
                                     // Update the submitting Payments recordId with the new paypal VaultToken. 
-                                    ElectronicPaymentCaptureParams param = new ElectronicPaymentCaptureParams();
                                     var referenceNumber = createdToken.id;
-                                    String sResultRefNum = String.Empty;
 
                                     m_sZalleviaReferenceNumber = referenceNumber;
                                     m_sReferenceNumber = referenceNumber;
 
-                                    param.NewCaptureAmount = Math.Abs(oAuthorizationParameters.AmountToAuthorize);
-
-                                    param.OriginalReferenceNumber = referenceNumber;
                                     m_iAuthCode = referenceNumber;
-                                    param.TenderType = oAuthorizationParameters.TenderType;
 
                                     payment.SetValue("ReferenceTransactionNumber", referenceNumber);
 
@@ -887,9 +854,7 @@ namespace Zallevia.PayPal
                 {
                     retVal = ElectronicPaymentResults.Approved;
                     // Update the submitting Payments recordId with the new paypal VaultToken. 
-                    ElectronicPaymentCaptureParams param = new ElectronicPaymentCaptureParams();
                     var referenceNumber = string.Empty;
-                    String sResultRefNum = String.Empty;
                     if (oAuthorizationParameters.IsCredit && PaymentGE.GetBasePaymentType() != PaymentsEntity.BasePaymentTypes.Payment)
                     {
                         referenceNumber = "Credit Approved";
@@ -910,10 +875,6 @@ namespace Zallevia.PayPal
                         m_sReferenceNumber = referenceNumber;
                     }
 
-                    param.NewCaptureAmount = Math.Abs(oAuthorizationParameters.AmountToAuthorize);
-
-                    param.OriginalReferenceNumber = referenceNumber;
-                    param.TenderType = oAuthorizationParameters.TenderType;
                     if (response?.payment_source?.card?.attributes?.vault?.id != null)
                     {
                         referenceNumber = response?.payment_source?.card?.attributes?.vault?.id;
@@ -946,15 +907,7 @@ namespace Zallevia.PayPal
                     }
                     else
                     {
-                        string authCode = referenceNumber;
-                        if (!string.IsNullOrEmpty(authCode))
-                        {
-                            m_iAuthCode = authCode;
-                        }
-                        else
-                        {
-                            m_iAuthCode = referenceNumber;
-                        }
+                        m_iAuthCode = referenceNumber;
                     }
                 }
                 else
@@ -1583,23 +1536,23 @@ namespace Zallevia.PayPal
             IDataParameter[] p = new IDataParameter[2];
             p[0] = ZalleviaDataAction.GetDataParameter("PONumber", SqlDbType.NVarChar, poNumber);
             p[1] = ZalleviaDataAction.GetDataParameter("MerchantID", SqlDbType.Int, merchantId);
-            DataSet dt = ZalleviaDataAction.GetDataSetParametrized(spName, CommandType.StoredProcedure, p);
+            DataSet ds = ZalleviaDataAction.GetDataSetParametrized(spName, CommandType.StoredProcedure, p);
             matchingResults results = new matchingResults();
             results.paymentTypes = new List<paymentTypeInformation>();
 
             // Set up payment orders from result dataset
-            if (dt != null && dt.Tables != null && dt.Tables[0].Rows != null && dt.Tables[0].Rows.Count > 0)
+            if (ds != null && ds.Tables != null && ds.Tables[0].Rows != null && ds.Tables[0].Rows.Count > 0)
             {
-                results.orderId = Methods.SafeInt(dt.Tables[0].Rows[0]["ID"]);
-                results.personId = Methods.SafeInt(dt.Tables[0].Rows[0]["BillToID"]);
-                results.companyid = Methods.SafeInt(dt.Tables[0].Rows[0]["BillToCompanyID"]);
-                results.currencyTypeId = Methods.SafeInt(dt.Tables[0].Rows[0]["CurrencyTypeID"]);
+                results.orderId = Methods.SafeInt(ds.Tables[0].Rows[0]["ID"]);
+                results.personId = Methods.SafeInt(ds.Tables[0].Rows[0]["BillToID"]);
+                results.companyid = Methods.SafeInt(ds.Tables[0].Rows[0]["BillToCompanyID"]);
+                results.currencyTypeId = Methods.SafeInt(ds.Tables[0].Rows[0]["CurrencyTypeID"]);
             }
 
             // Set up payment types from result dataset
-            if (dt != null && dt.Tables != null && dt.Tables[1].Rows != null && dt.Tables[1].Rows.Count > 0)
+            if (ds != null && ds.Tables != null && ds.Tables[1].Rows != null && ds.Tables[1].Rows.Count > 0)
             {
-                foreach (DataRow row in dt.Tables[1].Rows)
+                foreach (DataRow row in ds.Tables[1].Rows)
                 {
                     results.paymentTypes.Add(new paymentTypeInformation
                     {

@@ -190,8 +190,6 @@ namespace Zallevia.Framework.BusinessLogic.GenericEntity
             m_oValues = values;
         }
 
-        public object this[string FieldName] => m_oValues.TryGetValue(FieldName, out object value) ? value : null;
-
         public int IndexOf(string FieldName)
         {
             return m_oValues.Keys.ToList().FindIndex(k => k.Equals(FieldName, StringComparison.OrdinalIgnoreCase));

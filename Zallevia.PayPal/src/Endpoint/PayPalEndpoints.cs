@@ -61,12 +61,11 @@ namespace Zallevia.PayPal.Endpoint
                 switch (action_name)
                 {
                     case "webhook":
-                        ZalleviaGenericEntityBase tmp;
-                        tmp = app.GetEntityObject("WebhookResponses", -1);
-                        tmp.SetValue("System", transGate.ComponentInfo);
-                        tmp.SetValue("RawData", context.Content.ReadAsString());
-                        tmp.SetValue("Headers", JsonConvert.SerializeObject(context.Headers));
-                        tmp.Save(false);
+                        ZalleviaGenericEntityBase webhookRecord = app.GetEntityObject("WebhookResponses", -1);
+                        webhookRecord.SetValue("System", transGate.ComponentInfo);
+                        webhookRecord.SetValue("RawData", context.Content.ReadAsString());
+                        webhookRecord.SetValue("Headers", JsonConvert.SerializeObject(context.Headers));
+                        webhookRecord.Save(false);
                         break;
                     case "paypaltoken":
                         clientTokenRequest payload = JsonConvert.DeserializeObject<clientTokenRequest>(context.Content.ReadAsString());
@@ -83,7 +82,7 @@ namespace Zallevia.PayPal.Endpoint
                             throw new Exception("Missing header 'id'");
                         objectId = Methods.SafeString(((string[])context.Headers["id"])[0]);
 
-                        confirmSourceRequest = JsonConvert.DeserializeObject < confirmPaymentSourceRequest > (context.Content.ReadAsString());
+                        confirmSourceRequest = JsonConvert.DeserializeObject<confirmPaymentSourceRequest>(context.Content.ReadAsString());
                         createPayment = transGate.ConfirmPaymentSource(confirmSourceRequest, objectId);
                         response.response = createPayment;
                         break;
@@ -114,15 +113,11 @@ namespace Zallevia.PayPal.Endpoint
                         if (!context.Headers.ContainsKey("customer_id"))
                             throw new Exception("Missing header 'customer_id'");
                         objectId = Methods.SafeString(((string[])context.Headers["customer_id"])[0]);
-                        savedTokenResponse tokenResponse; 
-                        tokenResponse = transGate.GetTokens(objectId);
-                        response.tokens = tokenResponse;
+                        response.tokens = transGate.GetTokens(objectId);
                         break;
                     case "paypalsavetoken":
                         createTokenRequest tokenRequest = JsonConvert.DeserializeObject<createTokenRequest>(context.Content.ReadAsString());
-                        Payment_Tokens paymentToken;
-                        paymentToken = transGate.CreatePaymentToken(tokenRequest);
-                        response.new_token = paymentToken;
+                        response.new_token = transGate.CreatePaymentToken(tokenRequest);
                         break;
                     case "paypaldeletetoken":
                         if (!context.Headers.ContainsKey("token_id"))

@@ -31,8 +31,7 @@ namespace Zallevia.PayPal.Library
 
             if (response.IsSuccessful)
             {
-                oAuthResponse tmpResponse = JsonConvert.DeserializeObject<oAuthResponse>(response.Content);
-                return tmpResponse;
+                return JsonConvert.DeserializeObject<oAuthResponse>(response.Content);
             }
 
             return null;

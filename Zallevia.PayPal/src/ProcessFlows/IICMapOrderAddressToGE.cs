@@ -97,8 +97,6 @@ namespace Zallevia.PayPal.ProcessFlows
                     throw new Exception("Failed to save the address. " + addressRecord.LastError);
                 }
 
-                var t = _mappedGe.Fields["shiptostate"];
-
                 // Setting each quantity to another value and back makes the entity see a change on
                 // every line, so the recalculation below reprices the order with the new address.
                 foreach (OrderLinesEntity orderLine in _mappedGe.SubTypes["OrderLines"])

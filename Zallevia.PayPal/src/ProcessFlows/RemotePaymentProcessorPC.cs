@@ -176,7 +176,7 @@ namespace Zallevia.PayPal.ProcessFlows
                         if (authorizeResponse.payment_source.card.attributes?.vault?.id != null
                             && authorizeResponse.payment_source.card.attributes?.vault?.customer?.id != null)
                         {
-                            var spmPatchResponse = gatewayMethods.createSavedPaymentRecord(nMerchantAccountId, authorizeResponse.id
+                            gatewayMethods.createSavedPaymentRecord(nMerchantAccountId, authorizeResponse.id
                                 , authorizeResponse.payment_source.card.attributes?.vault?.customer?.id
                                 , authorizeResponse.payment_source
                                 , authorizeResponse.payment_source.card.attributes?.vault?.id);
