@@ -60,11 +60,6 @@ namespace Zallevia.PayPal.Models
         public Customer customer { get; set; }
     }
 
-}
-
-namespace Zallevia.PayPal.Models
-{
-
     [JsonObject(ItemNullValueHandling = NullValueHandling.Ignore)]
     public class Application_Context
     {
