@@ -21,8 +21,7 @@ namespace Zallevia.PayPal.Endpoint
             var retVal = new ServiceResponse();
             try  
             {
-                string tmpMerchantId = ConfigurationManager.AppSettings["Zallevia.PayPal.MerchantAccountID"];
-                int merchantId = Methods.SafeInt(tmpMerchantId);
+                int merchantId = Methods.SafeInt(ConfigurationManager.AppSettings["Zallevia.PayPal.MerchantAccountID"]);
                 if (merchantId <= 0)
                     throw new Exception("Missing 'Zallevia.PayPal.MerchantAccountID' entry in config file.");
 
